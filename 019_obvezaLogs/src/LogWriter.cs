@@ -1,0 +1,85 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+
+namespace obveza.Logs
+{
+	/// <summary>
+	/// One log file of a session. Each line is "hash TAB record", the hash chaining over the file's records;
+	/// the day hash file keeps each file's record count and last hash, the main hash file the day's count.
+	/// </summary>
+	public sealed class LogWriter
+	{
+		const int HashLength = 64;
+		static readonly Encoding utf8 = new UTF8Encoding(false);
+
+		readonly HashedMainLogsDirectory main;
+		readonly HashedDateLogsDirectory day;
+		readonly string name;
+		readonly int dayBase;
+		int count;
+		string last = "";
+		long length;
+
+		internal LogWriter(HashedMainLogsDirectory main, string app)
+		{
+			this.main = main;
+			day = new HashedDateLogsDirectory(main, DateTime.Today.ToString("yyyyMMdd"));
+			Directory.CreateDirectory(day.FullName);
+			name = app + DateTime.Now.ToString("_HHmmssfff") + ".log";
+			dayBase = day.ReadEntries().Values.Sum(e => e.Count);
+		}
+
+		internal string FileName => Path.Combine(day.FullName, name);
+		internal bool IsToday => day.FolderName == DateTime.Today.ToString("yyyyMMdd");
+
+		internal void Write(string text)
+		{
+			Dictionary<string, (int Count, string Hash)> entries = day.ReadEntries();
+			SortedDictionary<string, int> counters = main.ReadCounters();
+			if (!LogHash.IsMELNEMEXRecoveryState)
+			{
+				entries.TryGetValue(name, out (int Count, string Hash) entry);
+				counters.TryGetValue(day.FolderName, out int stored);
+				long onDisk = File.Exists(FileName) ? new FileInfo(FileName).Length : 0;
+				if (entry.Count != count || (entry.Hash ?? "") != last || stored != dayBase + count || onDisk != length)
+					throw ErrorHashFile.Leave(main.DirectoryName, FileName, "The journal was changed outside the program");
+			}
+			string hash = LogHash.Next(last, text);
+			string line = hash + "\t" + text + Environment.NewLine;
+			File.AppendAllText(FileName, line, utf8);
+			length += utf8.GetByteCount(line);
+			last = hash;
+			count++;
+			entries[name] = (count, last);
+			day.WriteEntries(entries);
+			counters[day.FolderName] = dayBase + count;
+			main.WriteCounters(counters);
+		}
+
+		/// <summary>Throws, leaving an error marker, when the file is missing, unlisted or does not match its hashes.</summary>
+		public static void Check(string file)
+		{
+			string full = Path.GetFullPath(file);
+			string root = Path.GetDirectoryName(Path.GetDirectoryName(full));
+			var fileDay = new HashedDateLogsDirectory(new HashedMainLogsDirectory(root), Path.GetFileName(Path.GetDirectoryName(full)));
+			if (!fileDay.ReadEntries().TryGetValue(Path.GetFileName(full), out (int Count, string Hash) entry))
+				throw ErrorHashFile.Leave(root, full, "The file is not listed in " + fileDay.HashName);
+			if (!File.Exists(full))
+				throw ErrorHashFile.Leave(root, full, "The file is missing");
+			string last = "";
+			int n = 0;
+			foreach (string line in File.ReadAllLines(full, utf8))
+			{
+				n++;
+				if (line.Length <= HashLength || line[HashLength] != '\t'
+					|| line.Substring(0, HashLength) != (last = LogHash.Next(last, line.Substring(HashLength + 1))))
+					throw ErrorHashFile.Leave(root, full, "Record " + n + " does not match its hash");
+			}
+			if (n != entry.Count || last != entry.Hash)
+				throw ErrorHashFile.Leave(root, full, entry.Count + " records expected, " + n + " found");
+		}
+	}
+}
