@@ -1,4 +1,5 @@
 using System.IO;
+using System.Security.Cryptography;
 using System.Text;
 
 namespace obveza.Sign
@@ -7,21 +8,19 @@ namespace obveza.Sign
 	/// </summary>
 	public class HashProxyLinux : IHashProxy
 	{
-        private static byte[] _dummyHash = System.Text.Encoding.ASCII.GetBytes("-012345678901234567890123456789-");
-
 		public byte[] HashMem( byte[] data )
 		{
-            return _dummyHash;
+            using (var sha = SHA256.Create()) return sha.ComputeHash(data);
 		}
 
         public byte[] HashFile(string filename)
         {
-            return _dummyHash;
+            using (var fs = File.OpenRead(filename)) return HashStream(fs);
         }
 
         public byte[] HashStream(Stream hashed_stream)
         {
-			return _dummyHash;
+			using (var sha = SHA256.Create()) return sha.ComputeHash(hashed_stream);
 		}
 	}
 }
