@@ -4,6 +4,9 @@ using System.IO;
 using obveza.Crypto;
 using obveza.Sign;
 using obveza.Tools;
+using obveza.Ufebs.Envelope;
+using obveza.Ufebs.Handlers.Sign;
+using cos.Ufebs;
 using Xunit;
 
 namespace beltatra.Tests
@@ -69,8 +72,12 @@ namespace beltatra.Tests
 			byte[] data = { 1, 2, 3, 4 };
 			byte[] signature = ObvezaSign.SignData(data);
 			Assert.True(ObvezaSign.VerifyData(data, signature));
+			var back = new SigEnvelope { Object = new MemoryStream() };
+			back.Load(new MemoryStream(Utils.MakeSigEnvelopeStream(Utils.MakeSigEnvelope(data)).ToArray()));
+			new AuthorizationCodeController().checkKA(((MemoryStream)back.Object).ToArray(), back.KA);
 			data[0] = 9;
 			Assert.False(ObvezaSign.VerifyData(data, signature));
+			Assert.Throws<InvalidDataException>(() => new AuthorizationCodeController().checkKA(data, back.KA));
 			ObvezaSign.Done();
 		}
 	}
