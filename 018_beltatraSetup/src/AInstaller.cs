@@ -33,7 +33,7 @@ namespace _beltatraSetup
 
 		public string CultureName { get; set; }
 
-		List<MSI.ProgrammInfo> piFindProgramms;
+		List<MSI.ProgrammInfo> piFindProgramms = new List<MSI.ProgrammInfo>();
 
 		/// <summary>
 		/// The temporary package copy is deleted on every exit path, including early return and
@@ -59,7 +59,7 @@ namespace _beltatraSetup
 				// The package language is changed only when the chosen culture is not ru-RU.
 				if (CultureName != "ru-RU")
 					MsiExternals.SetPackageLanguage(updatedFile, 1033);
-				string Arguments = "/i \"" + updatedFile + " \" /passive TARGETDIR=\"" + installDirectory + "\" HIDDENINSTALL=TRUE";
+				string Arguments = "/i \"" + updatedFile + "\" /passive TARGETDIR=\"" + installDirectory + "\" HIDDENINSTALL=TRUE";
 				int result;
 				// A timeout of -1 waits for msiexec without limit; any nonzero exit code aborts
 				// before folders are created.

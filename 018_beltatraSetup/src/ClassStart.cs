@@ -29,7 +29,9 @@ namespace _beltatraSetup
 				Resources.Culture =
 				currentCulture;
 
-			Application.Run(new SetupForm());
+			SetupForm setupForm = new SetupForm();
+			setupForm.SetInstallerCulture(currentCulture.Name);
+			Application.Run(setupForm);
 		}
 	}
 }

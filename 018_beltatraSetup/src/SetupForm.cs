@@ -337,6 +337,7 @@ namespace _beltatraSetup
 			{
 				MessageBox.Show(Properties.Resources.adminNeeded, this.Text, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 				this.Close();
+				return;
 			}
 			WaitBox waitBox = new WaitBox();
 			try
