@@ -3,6 +3,7 @@ using System.Windows.Forms;
 using obveza.Tools;
 using beltatra.Common.UI;
 using beltatra.Cfg.ConfigMappers;
+using ConfigMappers = beltatra.Cfg.ConfigMappers;
 using beltatra.Cfg;
 using beltatra.Cfg.EnumTypes;
 using ufebs = cos.Ufebs;

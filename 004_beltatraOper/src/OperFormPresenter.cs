@@ -4,6 +4,7 @@ using beltatra.Cfg;
 using System;
 using System.Windows.Forms;
 using beltatra.Cfg.ConfigMappers;
+using EnumTypes = beltatra.Cfg.EnumTypes;
 using Timer = System.Windows.Forms.Timer;
 
 namespace beltatra.Oper

@@ -11,6 +11,7 @@ namespace beltatra.Common.Tools
     using obveza.Ufebs.Enums;
     using obveza.Ufebs.Serialization;
     using beltatra.Cfg.ConfigMappers;
+    using ConfigMappers = beltatra.Cfg.ConfigMappers;
     using beltatra.Cfg.Helpers;
     using beltatra.Common.Tools.Properties;
     using beltatra.Stg;

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using beltatra.Cfg;
 using beltatra.Cfg.EnumTypes;
 using beltatra.Cfg.Helpers;
+using ConfigMappers = beltatra.Cfg.ConfigMappers;
 using beltatra.Gate.ProcessingData;
 using beltatra.Gate.SAX.Properties;
 using beltatra.Common.Tools;

@@ -10,6 +10,7 @@ using cos.Ufebs;
 using beltatra.Cfg;
 using beltatra.Cfg.EnumTypes;
 using beltatra.Cfg.Helpers;
+using ConfigMappers = beltatra.Cfg.ConfigMappers;
 using beltatra.Gate.SAX.Properties;
 using beltatra.Common.Tools;
 using beltatra.Common.Tools.Helpers;
