@@ -41,10 +41,16 @@ namespace beltatra.Stg
 
         WorkplaceNumber,
         Nick, // Краткое описание группы/пользователя
+        Subject = Nick,
+        BELTATRA_USERNAME = Nick,
         Full,
+        Title = Full,
         Role,
+        Type = Role,
         LastAccess,
+        Comment = LastAccess,
         LastChange,
+        Tag = LastChange,
 
         #endregion
 
@@ -52,6 +58,7 @@ namespace beltatra.Stg
         /// Kept after the group and user attributes.
         /// </summary>
         Hash,
+        Reserved8 = Hash,
 
         #region Для обратной совместимости. BEGIN
 

@@ -10,7 +10,7 @@ namespace beltatra.Stg
   /// <summary>
   /// Base message store: every data operation throws E_UNSUPPORTED until a subclass overrides it.
   /// </summary>
-  public class TStorage : IUniversalStorage
+  public class TStorage
   {
     #region Error codes
     /// <summary>

@@ -11,6 +11,10 @@ namespace beltatra.Stg.File
 		{
 		}
 
+		protected EdStorageFile(StorageDescription sd) : base(sd)
+		{
+		}
+
 		/// <summary>
 		/// Выборка атрибутов документов по реквизитам ED:
 		/// - автор ED

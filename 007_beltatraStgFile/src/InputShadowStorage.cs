@@ -5,6 +5,10 @@ namespace beltatra.Stg.File
 {
 	internal class InputShadowStorage : ShadowStorage
 	{
+		public InputShadowStorage(StorageDescription sd, ShadowStorageEventBroker eventBroker) : base(sd, eventBroker)
+		{
+		}
+
 		public bool ExistsEdRefId(string edAuthor, string edDate, string edNo)
 		{
 			StorageAttributes sa = new StorageAttributes

@@ -81,7 +81,7 @@ namespace beltatra.Stg.Config
         /// </summary>
         internal void Load(XmlReader parReader)
         {
-            if (parReader.NodeType != XmlNodeType.Element && parReader.LocalName != _name)
+            if (parReader.NodeType != XmlNodeType.Element || parReader.LocalName != _name)
                 throw new ObvezaApplicationException(Resources.DocElementIncorrectCallLoadMethod);
             for (var i = 0; i < parReader.AttributeCount; i++)
             {
