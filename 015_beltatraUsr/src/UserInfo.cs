@@ -49,6 +49,11 @@ namespace beltatra.Usr {
       public UserOptions Options { get; internal set; } = new UserOptions();
 
       /// <summary>
+      /// Base64 hash a record of the earlier user list carries.
+      /// </summary>
+      public String Hash { get; set; }
+
+      /// <summary>
       /// Example: 2024-03-05 14:07:09 gives "20240305:140709"; seconds are the finest unit kept.
       /// </summary>
       public const string TIME_STAMP_FORMAT = "yyyyMMdd:HHmmss";
@@ -115,6 +120,21 @@ namespace beltatra.Usr {
       }
 
       /// <summary>
+      /// The record's attributes (with their hash) and its data, the serialised options.
+      /// </summary>
+      internal void Save(ref StorageAttributes attrs, out byte[] data) {
+         Save(ref attrs, out MemoryStream ms);
+         data = ms.ToArray();
+      }
+
+      internal void Save(ref StorageAttributes attrs, out MemoryStream data) {
+         attrs = GetAttributes();
+         data = new MemoryStream();
+         Options.Save(data);
+         data.Position = 0;
+      }
+
+      /// <summary>
       /// Атрибуты записи
       /// </summary>
       /// <returns></returns>
@@ -148,6 +168,19 @@ namespace beltatra.Usr {
          string lastChange = attrs[StorageAttribute.Tag];
          string lastAccess = attrs[StorageAttribute.Comment];
          string modificator = attrs.UserName.ToUpper();
+         return Convert.ToBase64String(CalcHash(userName, fullName, role, lastChange, lastAccess, modificator));
+      }
+
+      /// <summary>
+      /// The hash of a record of the earlier user list, over the same fields.
+      /// </summary>
+      internal static byte[] CalcHash(UserInfo ui) {
+         string lastAccess = ui.LastAccess == DateTime.MinValue ? string.Empty : ui.LastAccess.ToString(TIME_STAMP_FORMAT);
+         return CalcHash(ui.UserName.ToUpper(), ui.FullName.ToUpper(), (int)ui.Role, ui.LastChange.ToString(TIME_STAMP_FORMAT),
+            lastAccess, ui.Modificator.ToUpper());
+      }
+
+      private static byte[] CalcHash(string userName, string fullName, int role, string lastChange, string lastAccess, string modificator) {
          var mstream = new MemoryStream();
          using (var sw = new StreamWriter(mstream)) {
             // The LastAccess field is left out when Comment is empty, which keeps hashes of
@@ -160,7 +193,7 @@ namespace beltatra.Usr {
          }
          // Base64 of the digest stored in Reserved8 and compared as a string by CheckHash, so it
          // must match byte for byte.
-         return Convert.ToBase64String(HashProxy.HashMem(mstream.ToArray()));
+         return HashProxy.HashMem(mstream.ToArray());
       }
       public static bool CheckHash(StorageAttributes attrs) {
          var hash = attrs[StorageAttribute.Reserved8];

@@ -1,5 +1,6 @@
 using obveza.Logs;
 using obveza.Tools;
+using obveza.Tools.UserStorage;
 using beltatra.Cfg;
 using beltatra.Cfg.Helpers;
 using beltatra.Stg;
@@ -11,7 +12,7 @@ using System.Xml;
 
 namespace beltatra.Usr
 {
-  public static class beltatraUsr
+  public static class BeltatraUsr
   {
     // attributes
     public static string UserName
@@ -43,6 +44,22 @@ namespace beltatra.Usr
 
       // check all users account to be changed unauthorized
       return checkUserIntegrity();
+    }
+
+    /// <summary>
+    /// Signs in the current Windows user from the opened user list.
+    /// </summary>
+    public static void Init(UsrStorage userStorage)
+    {
+      CurrentUserInfo = SelectUser(UserName);
+    }
+
+    /// <summary>
+    /// True when no account's stored hash differs from its attributes.
+    /// </summary>
+    public static bool CheckUsersIntegrity()
+    {
+      return checkUserIntegrity().Count == 0;
     }
 
     public static void Done()
@@ -93,7 +110,7 @@ namespace beltatra.Usr
     public static bool IsCurrent(string username)
     {
       // This compares against the Windows logon name of the process, ignoring case.
-      return username.ToUpper() == beltatraUsr.UserName.ToUpper();
+      return username.ToUpper() == BeltatraUsr.UserName.ToUpper();
     }
 
     public static bool AddUser(UserInfo ui)
@@ -239,7 +256,7 @@ namespace beltatra.Usr
       foreach (var uid in ee)
       {
         BeltatraStg.Storages.Users.SelectAttributes(uid, out StorageAttributes sa);
-        if (!UserInfo.checkHash(sa))
+        if (!UserInfo.CheckHash(sa))
           result.Add(sa[StorageAttribute.BELTATRA_USERNAME].ToUpper());
       }
       return result;
