@@ -48,9 +48,7 @@ namespace obveza.Transport
                 // An explicit null bypasses the system default proxy.
                 result.Proxy = null;
             }
-            AssemblyName assemblyName = Assembly.GetEntryAssembly().GetName();
-            // Assembly.GetEntryAssembly can return null when there is no managed entry point, and
-            // then this line throws.
+            AssemblyName assemblyName = (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).GetName();
             result.UserAgent = assemblyName.Name + " " + assemblyName.Version?.ToString();
             result.Credentials = _credentials;
 

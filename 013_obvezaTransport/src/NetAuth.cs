@@ -489,7 +489,7 @@ namespace obveza.Transport
             NetworkAuthentication authentication = null;
             switch (authentication_parameters.AuthProtocol)
             {
-                case AuthProtocol.TELNET:
+                case AuthProtocol.Telnet:
                     authentication = new PlainAuthentication(authentication_parameters, TelnetLoginExceptionsPerformer);
                     break;
                 case AuthProtocol.HTTP:
