@@ -84,7 +84,7 @@ namespace beltatra.Common.Tools
                     // definitions surface when the set is compiled.
                     _xmlSchemaSet.Add(url, filename);
                     ObvezaLog.PrintFileName(LogMsgTypes.DLV2, Resource.beltatraCommLogSchemasLoadingCaption,
-                                         Resource.beltatraCommLogSchemaFileLoaded, url, arrXsdName);
+                                         arrXsdName, Resource.beltatraCommLogSchemaFileLoaded, url);
                     break;
                 }
                 // Close is not reached when Read or Add throws, so the reader stays open in that

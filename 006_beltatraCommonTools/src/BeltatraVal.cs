@@ -58,7 +58,7 @@ namespace beltatra.Common.Tools
                         break;
                     xss.Add(url, filename);
                     ObvezaLog.PrintFileName(LogMsgTypes.DLV2, Resource.beltatraCommLogSchemasLoadingCaption,
-                                         Resource.beltatraCommLogSchemaFileLoaded, url, arrXsdName);
+                                         arrXsdName, Resource.beltatraCommLogSchemaFileLoaded, url);
                     break;
                 }
                 xr.Close();
@@ -318,8 +318,7 @@ namespace beltatra.Common.Tools
         }
 
         /// <summary>
-        /// The local stream is never passed to validation and stays empty, so no log file is
-        /// written; errors are thrown instead. isWarningChecked is used as strict mode.
+        /// isWarningChecked is used as strict mode.
         /// </summary>
         public static void ValidateStream(Stream inputStream, string logFileName, bool isWarningChecked)
         {
@@ -327,7 +326,8 @@ namespace beltatra.Common.Tools
             try
             {
                 inputStream.Seek(0, SeekOrigin.Begin);
-                validateStream(inputStream, isWarningChecked);
+                lock (xss)
+                    validate(new XmlTextReader(inputStream), isWarningChecked, stream);
             }
             finally
             {

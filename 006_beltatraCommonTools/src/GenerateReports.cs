@@ -1569,7 +1569,7 @@ namespace beltatra.Common.Tools
                         byte[] data = new byte[] { };
                         // A failed read aborts the whole selection; the partly written file is
                         // left on disk without its closing tags and the method returns false.
-                        if (!stg.Select(key, ref data, ref sttAttr))
+                        if (!stg.Select(key, out data, out sttAttr))
                         {
                             throw new ObvezaException(Resource.beltatraCommGenRepSelectDocCaption +
                              string.Format(Resource.beltatraCommStorageReadingFailsException, "strKey", key));

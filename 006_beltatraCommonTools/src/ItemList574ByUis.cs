@@ -30,7 +30,7 @@ namespace beltatra.Common.Tools
                     {
                         fnd.SWIFTBIC = pItemInfo.SWIFTBIC;
                     }
-                    else if (!fnd.SWIFTBIC.Contains(pItemInfo.SWIFTBIC))
+                    else if (System.Array.IndexOf(fnd.SWIFTBIC.Split(','), pItemInfo.SWIFTBIC) < 0)
                     {
                         fnd.SWIFTBIC += "," + pItemInfo.SWIFTBIC;
                     }

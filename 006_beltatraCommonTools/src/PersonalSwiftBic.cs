@@ -17,7 +17,7 @@ namespace beltatra.Common.Tools
         public static bool init()
         {
             SwiftBic = new SwiftBic();
-            return SwiftBic.init();
+            return SwiftBic.Init();
         }
 
         public static SwiftBic getInstance()

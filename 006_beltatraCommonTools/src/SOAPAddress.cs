@@ -6,7 +6,7 @@ namespace beltatra.Common.Tools
     /// <summary>
     /// Address of the form prefix, ten-digit UIC and an optional two-digit workplace number.
     /// </summary>
-    public class SOAPAddress
+    public class SoapAddress
     {
         public static readonly String PREFIX = "uic:";
         public static readonly int PREFIX_LENGTH = PREFIX.Length;
@@ -33,7 +33,7 @@ namespace beltatra.Common.Tools
             set
             {
                 // Throws before assignment, so a failed set keeps the previous UIC.
-                if (value == null || !isCorrectlyFormattedUIC(value))
+                if (value == null || !IsCorrectlyFormattedUIC(value))
                     throw new ArgumentException(string.Format(Properties.Resource.beltatraCommonWrongUICFormat, UIC_LENGTH));
                 _UIC = value;
             }
@@ -55,13 +55,13 @@ namespace beltatra.Common.Tools
             }
         }
 
-        public SOAPAddress(String uic, String wp_number)
+        public SoapAddress(String uic, String wp_number)
         {
             UIC = uic;
             WPNumber = wp_number;
         }
 
-        public SOAPAddress(String soap_address_string)
+        public SoapAddress(String soap_address_string)
         {
             if (soap_address_string == null || !REGEX_FULL.IsMatch(soap_address_string))
                 throw new ArgumentException(string.Format(Properties.Resource.beltatraCommonWrongSOAPAddressFormat, PREFIX, UIC_LENGTH, WP_LENGTH));
@@ -79,18 +79,18 @@ namespace beltatra.Common.Tools
         /// <summary>
         /// Returns null for null or malformed input instead of throwing.
         /// </summary>
-        public static SOAPAddress tryParse(String address)
+        public static SoapAddress tryParse(String address)
         {
-            SOAPAddress soapAddr = null;
+            SoapAddress soapAddr = null;
             try
             {
-                soapAddr = new SOAPAddress(address);
+                soapAddr = new SoapAddress(address);
             }
             catch {}
             return soapAddr;
         }
 
-        public static bool isCorrectlyFormattedUIC(String uic)
+        public static bool IsCorrectlyFormattedUIC(String uic)
         {
             return REGEX_UIC.IsMatch(uic);
         }

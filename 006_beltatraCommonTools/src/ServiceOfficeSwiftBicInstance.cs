@@ -3,12 +3,13 @@ namespace beltatra.Common.Tools
     using System;
     using Cfg.Helpers;
     using cos.Ufebs;
-    using Helper;
     using obveza.Logs;
     using beltatra.Stg.ProcessingHost;
 
-    public class ServiceOfficeSwiftBicInstance : ASwiftBic
+    public class ServiceOfficeSwiftBic : ASwiftBic
     {
+        public static ServiceOfficeSwiftBic Instance { get; } = new ServiceOfficeSwiftBic();
+
         private readonly ServiceOfficeSwiftBicData Data = new ServiceOfficeSwiftBicData();
 
         public override Header574 headerInfo

@@ -13,15 +13,16 @@ namespace beltatra.Common.Tools
     /// Directory kept in a file whose first line is a header and each later line one item; items
     /// are indexed both by SWIFT BIC and by UIS.
     /// </summary>
-    public class SwiftBicSpr
+    public class SwiftBic : ASwiftBic
     {
-        private readonly object SwiftBicLock = new object();
+        public static SwiftBic Instance { get; } = new SwiftBic();
+
         private string Filename;
 
         private DateTime FileDateTime;
-        private readonly ItemList574BySwift itemList574bs = new ItemList574BySwift();
+        private ItemList574BySwift itemList574bs => SwiftBicIndex;
 
-        private readonly ItemList574ByUis itemList574bu = new ItemList574ByUis();
+        private ItemList574ByUis itemList574bu => Items;
         private Header574 header574;
 
         public bool IsInit { get; private set; }
@@ -29,16 +30,6 @@ namespace beltatra.Common.Tools
         public int itemCount
         {
             get { return itemList574bs.Count; }
-        }
-
-        public int itemCountSWIFT
-        {
-            get { return itemList574bs.Count; }
-        }
-
-        public int itemCountUIS
-        {
-            get { return itemList574bu.Count; }
         }
 
         public ItemList574BySwift itemsSWIFT
@@ -51,7 +42,7 @@ namespace beltatra.Common.Tools
             get { return itemList574bu; }
         }
 
-        public Header574 headerInfo
+        public override Header574 headerInfo
         {
             get { return header574; }
         }
@@ -85,7 +76,7 @@ namespace beltatra.Common.Tools
             itemList574bu.add(item_info);
         }
 
-        private bool load()
+        protected override bool load()
         {
             var result = false;
             lock (SwiftBicLock)
@@ -169,7 +160,7 @@ namespace beltatra.Common.Tools
             return Path.Combine(Directories.Common.Spr, "swift.nsi");
         }
 
-        public bool init()
+        public override bool Init()
         {
             Filename = makeFilename();
             IsInit = load();
@@ -180,29 +171,16 @@ namespace beltatra.Common.Tools
         /// Reloads only after a successful init; if a reload fails IsInit becomes false and later
         /// lookups stop checking the file.
         /// </summary>
-        private void checkActual()
+        public override bool checkActual()
         {
             if (IsInit && (FileDateTime != File.GetLastWriteTime(Filename)))
             {
                 IsInit = load();
             }
+            return IsInit;
         }
 
-        public ItemInfo574 find(string pSWIFTBIC)
-        {
-            checkActual();
-            // The dictionary indexer throws KeyNotFoundException for an unknown BIC instead of
-            // returning null.
-            return itemList574bs[pSWIFTBIC];
-        }
-
-        public ItemInfo574 findUIS(string pUIS)
-        {
-            checkActual();
-            return itemList574bu[pUIS];
-        }
-
-        public int processED574(ED574 ed574)
+        public override int processED574(ED574 ed574)
         {
             lock (SwiftBicLock)
             {

@@ -110,7 +110,7 @@ namespace beltatra.Common.Tools
         private void performCreateEvent()
         {
 
-            _fi.init((string)_syncFlq.Peek(), Action.CREATE);
+            _fi.Init((string)_syncFlq.Peek(), Action.CREATE);
             // Remove is reset for each file because the same TFileInfo object is reused.
             _fi.Remove = false;
 

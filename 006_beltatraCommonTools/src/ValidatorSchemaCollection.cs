@@ -9,8 +9,7 @@ using obveza.Logs;
 namespace beltatra.Common.Tools
 {
     /// <summary>
-    /// Instance-based schema set for one Xsd subfolder. It builds no validator of its own; callers
-    /// are expected to lock on Lock while using it.
+    /// Instance-based schema set for one Xsd subfolder; Validate locks on Lock.
     /// </summary>
     class ValidatorSchemaCollection
 	{
@@ -45,11 +44,22 @@ namespace beltatra.Common.Tools
             string xsd_folder = Directories.Common.Xsd;
             if (!string.IsNullOrEmpty(xsd_subfolder))
             {
-                hash_subfolder = Path.Combine(hash_subfolder, xsd_subfolder);
+                hash_subfolder = hash_subfolder + "\\" + xsd_subfolder;
                 xsd_folder = Path.Combine(xsd_folder, xsd_subfolder);
             }
             loadSchemas(HashCollection.GetNames(hash_subfolder), xsd_folder);
 		}
+
+        /// <summary>
+        /// Reads the document through the schemas; the first error throws.
+        /// </summary>
+        public void Validate(Stream stream)
+        {
+            var settings = new XmlReaderSettings { Schemas = SchemaCollection, ValidationType = ValidationType.Schema };
+            lock (Lock)
+                using (XmlReader xr = XmlReader.Create(stream, settings))
+                    while (xr.Read()) { }
+        }
 
         /// <summary>
         /// Same loading rule as the static validators: only the first schema element's
@@ -74,7 +84,7 @@ namespace beltatra.Common.Tools
                         break;
                     SchemaCollection.Add(url, filename);
                     ObvezaLog.PrintFileName(LogMsgTypes.DLV2, Resource.beltatraCommLogSchemasLoadingCaption,
-                                         Resource.beltatraCommLogSchemaFileLoaded, url, arrXsdName);
+                                         arrXsdName, Resource.beltatraCommLogSchemaFileLoaded, url);
                     break;
                 }
                 xr.Close();

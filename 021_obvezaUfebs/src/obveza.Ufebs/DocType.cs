@@ -29,7 +29,7 @@ namespace obveza.Ufebs
 			{ DocTypes.ED510, "Register of services rendered" },
 			{ DocTypes.ED511, "Invoice for services rendered" },
 			{ DocTypes.ED512, "Change of service directory data" },
-			{ DocTypes.ED513, "Transfer of ISO 20022 cross-border credit transfer messages" },
+			{ DocTypes.ED513, "Transfer of ISO 20022 messages over the cross-border credit transfer service" },
 			{ DocTypes.ED514, "Transfer of SWIFT MX messages" },
 			{ DocTypes.ED515, "Control results of SWIFT MX messages" },
 			{ DocTypes.ED540, "Request for messages" },
