@@ -129,9 +129,7 @@ namespace beltatra.Gate.SAX
 				return 2;
 			}
 			
-			base.start();
-			
-			return 0;
+			return base.start();
 		}
 		
 		/// <summary>

@@ -26,7 +26,7 @@ namespace beltatra.Gate.SAX
         /// take it.
         /// </summary>
         private readonly ConcurrentQueue<QueueItem> _queue = new ConcurrentQueue<QueueItem>();
-        private readonly EdRefIdDuplicatesChecker _edRefIdDuplicatesChecker;
+        private readonly EdRefIdDuplicatesChecker _edRefIdDuplicatesChecker = new EdRefIdDuplicatesChecker();
 
         /// <summary>
         /// Обработчик очереди

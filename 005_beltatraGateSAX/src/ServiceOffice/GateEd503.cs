@@ -15,7 +15,6 @@ using beltatra.Cfg.Helpers;
 using beltatra.Common;
 using beltatra.Common.Tools;
 using beltatra.Common.Tools.Helpers;
-using beltatra.Defs;
 using beltatra.Gate.ProcessingData;
 using beltatra.Gate.SAX.Properties;
 using beltatra.Stg;
@@ -316,6 +315,6 @@ namespace beltatra.Gate.SAX.ServiceOffice
             }
 		}
 
-		private readonly FileRegistratorGate.EdRefIdDuplicatesChecker _edRefIdDuplicatesChecker;
+		private readonly FileRegistratorGate.EdRefIdDuplicatesChecker _edRefIdDuplicatesChecker = new FileRegistratorGate.EdRefIdDuplicatesChecker();
 	}
 }

@@ -31,7 +31,7 @@ namespace beltatra.Gate.SAX.ServiceOffice
         /// Tracks the references currently being processed, so duplicates inside this process are
         /// caught before the database check.
         /// </summary>
-        private readonly FileRegistratorGate.EdRefIdDuplicatesChecker _edRefIdDuplicatesChecker;
+        private readonly FileRegistratorGate.EdRefIdDuplicatesChecker _edRefIdDuplicatesChecker = new FileRegistratorGate.EdRefIdDuplicatesChecker();
 
         #endregion
 

@@ -1,0 +1,231 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using beltatra.Cfg;
+using beltatra.Cfg.ConfigMappers;
+using beltatra.Cfg.Helpers;
+using beltatra.Common.Tools;
+using beltatra.Gate;
+using beltatra.Stg;
+using beltatra.Stg.File;
+using cos.Ufebs;
+using cos.Ufebs.Serialization;
+using obveza.Logs;
+using obveza.Sign;
+using obveza.Ufebs.Enums;
+using obveza.Ufebs.Envelope;
+using obveza.Ufebs.Handlers.Sign;
+using Xunit;
+
+// The journal, the signature and the storages are static: tests of other classes must not swap them under a running gate.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace beltatra.Tests
+{
+	[Collection("Directories.Root")]
+	public class GateTests : IDisposable
+	{
+		const string A = "AAAABBCCXXX", B = "DDDDEEFFXXX", Z = "ZZZZZZZZXXX", SO = "BeltatraWorkMode = ServiceOffice\nMode = IntegrationAutomaticHandling\n";
+		static readonly string Key = MakeKey();
+		readonly string _journal;
+
+		public GateTests()
+		{
+			Directories.Root = Path.Combine(Path.GetTempPath(), "btgate" + Path.GetRandomFileName());
+			Directory.CreateDirectory(Directories.Common.Spr);
+			string[] nsi = { "0000000000#2024-01-01#1", "1111111111#" + A + "#1#1#One", "2222222222#" + B + "#1#1#Two" };
+			File.WriteAllLines(Path.Combine(Directories.Common.Spr, "swift.nsi"), nsi);
+			File.WriteAllLines(Path.Combine(Directories.Common.Spr, "swiftso.nsi"), nsi);
+			ObvezaLog.Init(new HashedMainLogsDirectory(Directories.Common.Log), "test", "test");
+			_journal = ObvezaLog.LogFileName;
+			ObvezaSign.Init(true, Key, "pw");
+		}
+
+		public void Dispose()
+		{
+			BeltatraStg.Done(null);
+			ObvezaSign.Done();
+			ObvezaLog.Done();
+		}
+
+		static string MakeKey()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "btgatekey" + Path.GetRandomFileName());
+			Directory.CreateDirectory(dir);
+			foreach (string args in new[] { $"req -x509 -newkey rsa:2048 -nodes -keyout {dir}/k.pem -out {dir}/c.pem -days 30 -subj /CN=Gate",
+				$"pkcs12 -export -legacy -in {dir}/c.pem -inkey {dir}/k.pem -out {dir}/sign.pfx -passout pass:pw" })
+				using (var p = Process.Start(new ProcessStartInfo("openssl", args) { UseShellExecute = false, RedirectStandardError = true }))
+				{
+					p.StandardError.ReadToEnd();
+					p.WaitForExit();
+				}
+			return Path.Combine(dir, "sign.pfx");
+		}
+
+		/// <summary>Puts the files (name, content, ...) into the input folder Exg/folder and runs the gates until it is empty.</summary>
+		static void Run(string cfg, string folder, params string[] files)
+		{
+			Directory.CreateDirectory(Directories.Common.Cfg);
+			File.WriteAllText(Path.Combine(Directories.Common.Cfg, "beltatra.cfg"), "[Mode]\n" + cfg + "\n[ServiceOfficeClients]\nClients = " + A + "#1111111111#01\n");
+			beltatraCfg.Init();
+			BeltatraSeq.Init("1111111111");
+			SwiftBic.Instance.Init();
+			ServiceOfficeSwiftBic.Instance.Init();
+			BeltatraStg.Create(Path.GetDirectoryName(typeof(StorageFile).Assembly.Location));
+			BeltatraStg.InitDocumentStg();
+			BeltatraStg.InitErrorStg();
+			string dir = Path.Combine(Directories.Root, "Exg", folder);
+			Directory.CreateDirectory(dir);
+			for (int i = 0; i < files.Length; i += 2)
+				File.WriteAllText(Path.Combine(dir, files[i]), files[i + 1]);
+			BeltatraGate.Init();
+			for (int i = 0; i < 300 && Directory.GetFiles(dir).Length > 0; i++)
+				Thread.Sleep(100);
+			BeltatraGate.Done();
+		}
+
+		static StorageAttributes[] Records(IStorage storage)
+		{
+			return ((IStorageForGui)storage).Find(null).Select(id => { storage.SelectAttributes(id, out StorageAttributes a); return a; }).ToArray();
+		}
+
+		/// <summary>The document of a stored signed envelope, after its signature is checked.</summary>
+		static T Doc<T>(StorageAttributes record)
+		{
+			BeltatraStg.Storages.Input.SelectData(record.RecId, out byte[] data);
+			var envelope = new SigEnvelope { Object = new MemoryStream() };
+			envelope.Load(new MemoryStream(data));
+			byte[] ed = ((MemoryStream)envelope.Object).ToArray();
+			new AuthorizationCodeController().checkKA(ed, envelope.KA);
+			return (T)new EDSerializer().Deserialize(new StreamReader(new MemoryStream(ed)));
+		}
+
+		void AssertRefused(string reason)
+		{
+			Assert.Contains(reason, Records(BeltatraStg.Storages.Error).Single()[StorageAttribute.Reason]);
+			Assert.Contains(reason, File.ReadAllText(_journal));
+		}
+
+		static void AssertRecord(StorageAttributes record, DocTypes type, DocState state, DocSource source, string no)
+		{
+			Assert.Equal(new object[] { type, state, source, no }, new object[] { record.DocType, record.State, record.Source, record.EDNo });
+		}
+
+		static bool Sent(StorageAttributes record)
+		{
+			return File.Exists(Path.Combine(Directories.Exchange.Snd, record.FileName));
+		}
+
+		static string Mt(string from, string to, string text)
+		{
+			return "{1:F01" + from.Substring(0, 8) + "A" + from.Substring(8) + "0001000001}{2:I103" + to.Substring(0, 8) + "A" + to.Substring(8) + "N}{4:\r\n:20:" + text + "\r\n-}";
+		}
+
+		static string Mx(string from, string to, string id, string pad = "")
+		{
+			return "<Doc><AppHdr><Fr><BICFI>" + from + "</BICFI></Fr><To><BICFI>" + to + "</BICFI></To><BizMsgIdr>" + id + "</BizMsgIdr><MsgDefIdr>pacs.008.001.08</MsgDefIdr></AppHdr>" + pad + "</Doc>";
+		}
+
+		[Fact]
+		public void AgentStoresTheReaddressedEnvelopeAndRefusesTheDuplicate()
+		{
+			string soap = "<Envelope xmlns='http://www.w3.org/2003/05/soap-envelope'><Header><MessageInfo><To>uic:2222222222</To><From>uic:1111111111</From></MessageInfo></Header>"
+				+ "<Body><ED501 xmlns='urn:beltatra:ufebs:1.0'><EDNo>5</EDNo><EDDate>2024-01-15</EDDate><EDAuthor>1111111111</EDAuthor></ED501></Body></Envelope>";
+			Run("Mode = Debug\n[Agent]\nInEnabled = True\nValidate = False\n[Envelope]\nTo = uic:3333333333", "agent/cli", "a.xml", soap, "b.xml", soap);
+			var record = Records(BeltatraStg.Storages.Input).Single();
+			AssertRecord(record, DocTypes.SoapEnvelope, DocState.StatusReceived, DocSource.AgentSoap, "5");
+			Assert.Contains("<To>uic:3333333333</To>", File.ReadAllText(Path.Combine(Directories.Exchange.Snd, record.FileName)));
+			AssertRefused("Duplicate document");
+		}
+
+		[Fact]
+		public void OwnFormatFileBecomesASignedEd501AndAWrongNameIsRefused()
+		{
+			Run("Mode = IntegrationAutomaticHandling\n[Own]\nInEnabled = True", "own/cli", "20240115#1111111111#2222222222#17.txt", "payment", "payment.txt", "x");
+			var record = Records(BeltatraStg.Storages.Input).Single();
+			AssertRecord(record, DocTypes.ED501, DocState.Registered, DocSource.Gate, "17");
+			var ed501 = Doc<ED501>(record);
+			Assert.Equal(new[] { "1111111111", "2024-01-15", "2222222222", "payment" },
+				new[] { ed501.EDAuthor, ed501.EDDate, ed501.ActualReceiver, Encoding.ASCII.GetString(Convert.FromBase64String(ed501.ProprietoryDocument)) });
+			Assert.True(Sent(record));
+			AssertRefused("Wrong own-format file name 'payment.txt'");
+		}
+
+		[Fact]
+		public void ServiceOfficeOwnFormatKeepsTheWorkplaceAndRefusesAFileOverTheSize()
+		{
+			Run(SO + "[Own]\nSize = 60\n[ServiceOffice]\nOwnEnabled = True", "own/clisb",
+				"20240115#111111111101#2222222222#17.txt", "small", "20240115#111111111101#2222222222#18.txt", new string('x', 100));
+			var record = Records(BeltatraStg.Storages.Input).Single();
+			AssertRecord(record, DocTypes.ED501, DocState.Registered, DocSource.Gate, "17");
+			Assert.Equal(new[] { "1111111111_2024-01-15_17.501", "01" }, new[] { record.FileName, record.WorkplaceNumber });
+			AssertRefused("is over the limit 60");
+		}
+
+		[Fact]
+		public void SwiftMtFilesAreBatchedPerBicPairAndAnUnknownBicIsRefused()
+		{
+			Run("[Swift]\nInEnabled = True\nRefreshInterval = 1", "swift/cli",
+				"a.mt", Mt(Z, B, "1"), "b.mt", Mt(A, B, "2"), "c.mt", Mt(A, B, "3"), "d.mt", Mt(B, A, "4"));
+			var records = Records(BeltatraStg.Storages.Input);
+			Assert.All(records, r => Assert.Equal(new object[] { DocTypes.ED503, DocState.SyntaxChecked }, new object[] { r.DocType, r.State }));
+			var batches = records.Select(Doc<ED503>).OrderBy(e => e.SWIFTContainer.Count).ToArray();
+			Assert.Equal(new[] { "1", "2" }, batches.Select(e => e.SWIFTContainerQuantity));
+			Assert.Equal(new[] { B + A, A + B }, batches.Select(e => e.SenderSWIFTBIC + e.ReceiverSWIFTBIC));
+			AssertRefused("The sender BIC " + Z);
+		}
+
+		[Fact]
+		public void ServiceOfficeSwiftMtFileBecomesAnEd503AndAnUnknownReceiverIsRefused()
+		{
+			Run(SO + "[ServiceOffice]\nSwiftMtEnabled = True", "swift/clisb",
+				"20240115#" + A + "#" + B + "#7.ED503", Mt(A, B, "1"), "20240115#" + A + "#" + Z + "#8.ED503", Mt(A, Z, "2"));
+			var record = Records(BeltatraStg.Storages.Input).Single();
+			AssertRecord(record, DocTypes.ED503, DocState.SendInToSax, DocSource.Gate, "7");
+			Assert.Equal(new[] { "1111111111", "01", "2222222222" }, new[] { record.EDAuthor, record.WorkplaceNumber, Doc<ED503>(record).ActualReceiver });
+			Assert.True(Sent(record));
+			AssertRefused("The receiver BIC " + Z);
+		}
+
+		[Fact]
+		public void SwiftMxFilesAreBatchedPerBicPairAndAnUnknownBicIsRefused()
+		{
+			Run("[SwiftMx]\nInEnabled = True\nRefreshInterval = 1", "swiftmx/cli",
+				"a.xml", Mx(A, Z, "1"), "b.xml", Mx(A, B, "2"), "c.xml", Mx(A, B, "3"), "d.xml", Mx(B, A, "4"));
+			var records = Records(BeltatraStg.Storages.Input);
+			Assert.All(records, r => Assert.Equal(new object[] { DocTypes.ED514, DocState.Created, DocSource.Swift }, new object[] { r.DocType, r.State, r.Source }));
+			var batches = records.Select(Doc<ED514>).OrderBy(e => e.SwiftMxContainer.Count).ToArray();
+			Assert.Equal(new[] { "1", "2" }, batches.Select(e => e.SWIFTContainerQuantity));
+			Assert.Equal(new[] { B + A, A + B }, batches.Select(e => e.SenderSWIFTBIC + e.ReceiverSWIFTBIC));
+			AssertRefused("The receiver BIC " + Z);
+		}
+
+		[Fact]
+		public void ServiceOfficeSwiftMxFileBecomesAnEd514AndTheDuplicateIsRefused()
+		{
+			Run(SO + "[ServiceOffice]\nSwiftMx514Enabled = True", "swiftmx/clisb",
+				"20240115#" + A + "#" + B + "#7.ED514", Mx(A, B, "1"), "20240115#" + A.ToLower() + "#" + B + "#7.ED514", Mx(A, B, "1"));
+			var record = Records(BeltatraStg.Storages.Input).Single();
+			AssertRecord(record, DocTypes.ED514, DocState.DS_END, DocSource.Swift, "7");
+			Assert.Equal("01", record.WorkplaceNumber);
+			Assert.True(Sent(record));
+			AssertRefused("Duplicate document");
+		}
+
+		[Fact]
+		public void IsoFileBecomesAnEd506AndAFileOverTheSizeIsRefused()
+		{
+			const string name = "20240115#pacs.008.001.08#" + A + "#" + B + "#";
+			Run(SO + "[ServiceOffice]\nSwiftMx506Enabled = True\n[Ufebs]\nEd506MaxSize = 300", "iso/cli",
+				name + "5.xml", Mx(A, B, "M1"), name + "6.xml", Mx(A, B, "M2", new string(' ', 300)));
+			var record = Records(BeltatraStg.Storages.Input).Single();
+			AssertRecord(record, DocTypes.ED506, DocState.DS_END, DocSource.dsFile, "5");
+			var ed506 = Doc<ED506>(record);
+			Assert.Equal(new[] { "1111111111", "2024-01-15", "2222222222", "M1" }, new[] { ed506.EDAuthor, ed506.EDDate, ed506.ActualReceiver, ed506.ISOContainer.Single().TerminalSessionNum });
+			AssertRefused("is over the limit 300");
+		}
+	}
+}
