@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using beltatra.Common.UI.Controls;
 using AMS.TextBox;
 using beltatra.Common.UI.Properties;
 

@@ -78,7 +78,7 @@ namespace beltatra.Common.UI
                 {
                     if (bError) ErrorBox.Show(
                              Resources.stgCntrlReportFromPartsCaption, 
-                             Resources.stgCntrlPartsTypeMismatchText1, LogMsgTypes.Error, true);
+                             String.Format(Resources.stgCntrlPartsTypeMismatchText1, partInfo.EDNo), LogMsgTypes.Error, true);
                     else MsgBox.Show(String.Format(
                              Resources.stgCntrlPartsTypeMismatchText1, partInfo.EDNo), 
                              Resources.stgCntrlReportFromPartsCaption, 

@@ -1,4 +1,4 @@
-namespace beltatra.Common.UI {
+namespace beltatra.Common.UI.ExtendedControls {
     using System;
     using System.Windows.Forms;
     using System.Drawing;

@@ -44,6 +44,12 @@ namespace beltatra.Common.UI {
       Wait.Show();
       Wait.Invalidate();
     }
+    /// <summary>
+    /// A box with text only: the progress bar stays empty.
+    /// </summary>
+    public static void Show(string strText) {
+      Show(strText, 0);
+    }
     public static void Set(string strText, int nPos) {
       if (Wait != null) {
         Wait.lbWait.Text = strText;

@@ -5,9 +5,7 @@ using obveza.Logs;
 using obveza.Tools;
 
 using beltatra.Stg;
-using beltatra.Tools;
 using beltatra.Common.Tools;
-using beltatra.Common.UI.StgTools;
 
 namespace beltatra.Common.UI.FilterTools
 {
