@@ -11,6 +11,7 @@ namespace beltatra.Oper
     using System.IO;
     using AMS.TextBox;
     using beltatra.Common.Tools.Helpers;
+    using obveza.Ufebs;
     using obveza.Ufebs.Enums;
     using Properties;
 

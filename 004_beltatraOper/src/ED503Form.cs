@@ -9,9 +9,6 @@ using obveza.Ufebs;
 using beltatra.Cfg.ConfigMappers;
 using beltatra.Common.Tools;
 using beltatra.Common.UI;
-using beltatra.Common.Usr;
-using beltatra.Gate;
-using beltatra.Log.UI;
 using System.Drawing;
 using beltatra.Mon;
 using beltatra.Oper.Controls;
@@ -302,9 +299,8 @@ namespace beltatra.Oper
             if (combo == null)
                 return;
 
-            // Each combo item is a DictionaryEntry whose Value is an ItemInfo574; any other item
-            // type makes this cast throw.
-            var item = (ItemInfo574)((DictionaryEntry)combo.Items[e.Index]).Value;
+            // Each combo item is a directory entry (KeyValuePair) whose Value is an ItemInfo574.
+            var item = ((KeyValuePair<string, ItemInfo574>)combo.Items[e.Index]).Value;
             var format = new StringFormat { Trimming = StringTrimming.EllipsisCharacter };
             var selected = (e.State & DrawItemState.Selected) == DrawItemState.Selected;
             e.Graphics.FillRectangle(selected ? SystemBrushes.Highlight : SystemBrushes.Window, e.Bounds);

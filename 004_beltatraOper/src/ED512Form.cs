@@ -213,7 +213,7 @@ namespace beltatra.Oper
 					Document.EDNo = BeltatraSeq.GetCurrentNoWithShift(SequenceType.BELTATRA_ED, f.ChangeAuthor).ToString();
 
 					// Освобождаем счетчик
-					BeltatraSeq.SetCurrentNo(BeltatraSeq.GetCurrentNo(SequenceType.BELTATRA_ED, oldAuthor) - 1);
+					BeltatraSeq.SetCurrentNo(SequenceType.BELTATRA_ED, oldAuthor, BeltatraSeq.GetCurrentNo(SequenceType.BELTATRA_ED, oldAuthor) - 1);
 				}
 
 				Document.EDAuthor = f.ChangeAuthor;

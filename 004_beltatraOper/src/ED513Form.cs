@@ -8,6 +8,7 @@ using beltatra.Cfg.ConfigMappers;
 using beltatra.Common.Tools;
 using beltatra.Common.Tools.XmlValidation;
 using beltatra.Common.UI;
+using beltatra.Oper.Controls;
 using beltatra.Oper.Properties;
 using obveza.Tools;
 using obveza.Ufebs;
@@ -36,7 +37,7 @@ namespace beltatra.Oper
 		{
 			// SetFields uses _listView, so it is built before the esid is loaded. The
 			// parameterless constructor leaves it null.
-			_listView = new Iso20022ListView(listDocs, IsoAttributesParser, (obveza.Ufebs.Enums.DocTypes)amsValid, Resources.Add, beltatraCfg.Ufebs.Ed513MaxSize, 0);
+			_listView = new Iso20022ListView(listDocs, IsoAttributesParser, obveza.Ufebs.Enums.DocTypes.ED513, Resources.Add, beltatraCfg.Ufebs.Ed513MaxSize, 0);
 
 			Initial(esid);
 

@@ -23,6 +23,11 @@ namespace beltatra.Oper
         public Label label5;
         private ErrorProvider error;
 
+        public OfficialPersonInfoForm()
+        {
+            InitializeComponent();
+        }
+
         /// <summary>
         /// The position is checked before the name. Only the first empty field gets the error mark
         /// and focus.

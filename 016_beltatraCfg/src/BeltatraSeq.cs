@@ -63,15 +63,20 @@ namespace beltatra.Cfg
             SetCurrentNo(SequenceType.BELTATRA_ED, no);
         }
 
-        /// <summary>A number outside the sequence's range throws ObvezaException.</summary>
         public static void SetCurrentNo(SequenceType type, long no)
+        {
+            SetCurrentNo(type, defaultAuthor, no);
+        }
+
+        /// <summary>A number outside the sequence's range throws ObvezaException.</summary>
+        public static void SetCurrentNo(SequenceType type, string author, long no)
         {
             if (no < EdNoRange.GetMin(type) || no > EdNoRange.GetMax(type))
                 throw new ObvezaException($"Message number {no} is outside {EdNoRange.GetMin(type)}-{EdNoRange.GetMax(type)}");
             lock (sync)
             {
-                Read(defaultAuthor, type, out CfgData data);
-                Write(data, defaultAuthor, type, no);
+                Read(author, type, out CfgData data);
+                Write(data, author, type, no);
             }
         }
 
