@@ -51,6 +51,17 @@ namespace beltatra.Common.UI {
       tbUserName.ReadOnly = bEditMode;
 
       tbRole.Text = UserTools.GetUserRoleName(role);
+      btnOk.Click += btnOk_Click;
+    }
+
+    /// <summary>
+    /// OK is refused while the user name is empty.
+    /// </summary>
+    private void btnOk_Click(object sender, EventArgs e) {
+      if (string.IsNullOrEmpty(tbUserName.Text.Trim())) {
+        DialogResult = DialogResult.None;
+        MsgBox.Show(Resources.usrDlgUsernameHint, Resources.usrDlgFormCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+      }
     }
 
     private void btnUserSelect_Click(object sender, System.EventArgs e) {
