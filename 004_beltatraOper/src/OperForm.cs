@@ -140,7 +140,7 @@ namespace beltatra.Oper
 
 		/// <summary>
 		/// Stores a numbered and validated document in the input storage in a signed envelope, in
-		/// the state the gates give documents ready to be sent; returns the record id.
+		/// the state the gates give documents they hand on to the exchange; returns the record id.
 		/// </summary>
 		internal static string StoreDocument(Esid ed)
 		{
@@ -149,7 +149,7 @@ namespace beltatra.Oper
 			var attributes = new StorageAttributes
 			{
 				DocType = ed.edType,
-				State = DocState.SyntaxChecked,
+				State = DocState.Registered,
 				Source = DocSource.Gate,
 				EDNo = ed.EDNo,
 				EDDate = ed.EDDate,

@@ -50,6 +50,8 @@ namespace beltatra
 
         private static Type beltatraGateType = null;
 
+        private static bool _isDone;
+
         [DllImport("Kernel32.dll")]
         private static extern void GetSystemInfo(out WinApiSystemInfo sysInfo);
 
@@ -165,7 +167,9 @@ namespace beltatra
                 }
                 else if (param == "logrecovery")
                 {
+                    // procLogRecovery closes what it opened itself.
                     procLogRecovery(strBinDir);
+                    return;
                 }
                 else if (param == null)
                 {
@@ -498,10 +502,8 @@ namespace beltatra
 
                             ObvezaLog.Print(LogMsgTypes.Info, action, Resource.beltatraCoreLogApplicationHealthVerified);
                         }
-                        
-                        // This runs for every role, so the operator's stage, already left with
-                        // Success above, is also left a second time.
-                        splash.LeaveStage((StageState)StageState.Skip);
+                        else
+                            splash.LeaveStage((StageState)StageState.Skip);
 
                         splash.EnterStage(i); i++;
 
@@ -723,6 +725,10 @@ namespace beltatra
         /// </summary>
         private static void Done()
         {
+            // The end of the session and the end of Main both come here; the first one shuts down.
+            if (_isDone)
+                return;
+            _isDone = true;
             EventHandler stepHandler = procDoneStep;
 
             // 22 is the total number of progress steps. It covers the steps below and the per-item
@@ -1587,15 +1593,14 @@ namespace beltatra
             {
                 ObvezaLog.Print(LogMsgTypes.Info, ACTION, Resource.beltatraCoreLogFinishInstallDialog);
 
+                bool stgTypeChanged = beltatraCfg.Storages.StorageType != dlg.StgType;
                 beltatraCfg.Storages.StorageType = dlg.StgType;
                 beltatraCfg.Storages.DelayLoad = dlg.DelayLoad;
                 beltatraCfg.Storages.Server = dlg.Server;
                 beltatraCfg.Storages.Database = dlg.Base;
                 beltatraCfg.Storages.Authentication = dlg.AuthType;
 
-                // The settings are assigned just above, so the type comparison is always false,
-                // and users are returned only if the dialog reports changes.
-                if ((beltatraCfg.Storages.StorageType != dlg.StgType) || dlg.Modified)
+                if (stgTypeChanged || dlg.Modified)
                 {
                     return dlg.Users;
                 }

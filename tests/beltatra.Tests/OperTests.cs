@@ -172,7 +172,7 @@ namespace beltatra.Tests
 					id = OperForm.StoreDocument(form.Document);
 				}
 				BeltatraStg.Storages.Input.Select(id, out byte[] data, out StorageAttributes record);
-				Assert.Equal(new object[] { DocTypes.ED540, DocState.SyntaxChecked, DocSource.Gate, "100", Uic },
+				Assert.Equal(new object[] { DocTypes.ED540, DocState.Registered, DocSource.Gate, "100", Uic },
 					new object[] { record.DocType, record.State, record.Source, record.EDNo, record.EDAuthor });
 				var envelope = new SigEnvelope { Object = new MemoryStream() };
 				envelope.Load(new MemoryStream(data));
