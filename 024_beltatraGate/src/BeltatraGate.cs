@@ -29,10 +29,12 @@ namespace beltatra.Gate
 				gate.OnOutMessage += writeOutMessage;
 				if (gate.start() == 0) _gates.Add(gate);
 			}
+			ExchangeGate.StartConfigured();
 		}
 
 		public static void Done()
 		{
+			ExchangeGate.StopStarted();
 			foreach (var gate in _gates) gate.done();
 			_gates.Clear();
 		}
