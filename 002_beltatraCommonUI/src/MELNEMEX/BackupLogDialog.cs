@@ -20,7 +20,7 @@ namespace beltatra.MELNEMEX
             Caption = Resources.backupCaption;
             AssignAcceptButton = true;
             AssignCancelButton = true;
-            ClientSize = new Size(440, 200);
+            ClientSize = new Size(480, 200);
             var btnBrowse = new Button { Text = "...", Width = 30 };
             btnBrowse.Click += (s, e) =>
             {
