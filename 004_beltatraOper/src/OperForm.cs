@@ -123,18 +123,24 @@ namespace beltatra.Oper
 			base.OnFormClosed(e);
 		}
 
-		/// <summary>The form that creates a document of the type, or null when there is none yet.</summary>
+		/// <summary>The form that creates a document of a type EsidChoiceForm offers.</summary>
 		internal static BaseEsidForm CreateEsidForm(DocTypes type)
 		{
 			switch (type)
 			{
 				case DocTypes.ED501: return new ED501Form(null);
 				case DocTypes.ED503: return new ED503Form(null);
+				case DocTypes.ED504: return new ED504Form(null);
+				case DocTypes.ED506: return new ED506Form(null);
+				case DocTypes.ED509: return new ED509Form(null);
 				case DocTypes.ED512: return new ED512Form(null);
 				case DocTypes.ED513: return new ED513Form(null);
+				case DocTypes.ED514: return new ED514Form(null);
 				case DocTypes.ED540: return new ED540Form(null);
 				case DocTypes.ED542: return new ED542Form(null);
-				default: return null;
+				case DocTypes.ED573: return new ED573Form(null);
+				case DocTypes.ED599: return new ED599Form(null);
+				default: throw new ArgumentOutOfRangeException(nameof(type), type, null);
 			}
 		}
 
@@ -170,13 +176,7 @@ namespace beltatra.Oper
 					return;
 				type = choice.EsidType;
 			}
-			BaseEsidForm form = CreateEsidForm(type);
-			if (form == null)
-			{
-				MsgBox.Show(this, string.Format(Resources.operFormNotThereYet, type));
-				return;
-			}
-			using (form)
+			using (BaseEsidForm form = CreateEsidForm(type))
 			{
 				if (form.ShowDialog(this) == DialogResult.OK)
 				{

@@ -43,9 +43,9 @@ namespace beltatra.Tests
 			BeltatraSeq.Init(Uic);
 		}
 
-		static object Get(object o, string field) => o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
-		static object Call(object o, string method, params object[] args) => o.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(o, args);
-		static void Text(object form, string field, string text) => ((Control)Get(form, field)).Text = text;
+		internal static object Get(object o, string field) => o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
+		internal static object Call(object o, string method, params object[] args) => o.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(o, args);
+		internal static void Text(object form, string field, string text) => ((Control)Get(form, field)).Text = text;
 
 		[Fact]
 		public void Ed501FormRefusesAnEmptyReceiverAndFillsTheOrder()
@@ -64,7 +64,7 @@ namespace beltatra.Tests
 		}
 
 		/// <summary>Fills the sender and receiver of an ED503 or ED513 form and adds one message row.</summary>
-		static void FillContainer(BaseEsidForm form, string format, string document)
+		internal static void FillContainer(BaseEsidForm form, string format, string document)
 		{
 			Text(form, "cbSWIFTBICSnd", "AAAABBCC");
 			Text(form, "UIS", "1111111111");
