@@ -18,7 +18,6 @@ namespace obveza.Logs
 		readonly HashedMainLogsDirectory main;
 		readonly HashedDateLogsDirectory day;
 		readonly string name;
-		readonly int dayBase;
 		int count;
 		string last = "";
 		long length;
@@ -27,36 +26,46 @@ namespace obveza.Logs
 		{
 			this.main = main;
 			day = new HashedDateLogsDirectory(main, DateTime.Today.ToString("yyyyMMdd"));
-			Directory.CreateDirectory(day.FullName);
 			name = app + DateTime.Now.ToString("_HHmmssfff") + ".log";
-			dayBase = day.ReadEntries().Values.Sum(e => e.Count);
 		}
 
 		internal string FileName => Path.Combine(day.FullName, name);
 		internal bool IsToday => day.FolderName == DateTime.Today.ToString("yyyyMMdd");
 
+		/// <summary>Several processes may write one day: each keeps its own file, and the hash files change under the journal lock.</summary>
 		internal void Write(string text)
 		{
-			Dictionary<string, (int Count, string Hash)> entries = day.ReadEntries();
-			SortedDictionary<string, int> counters = main.ReadCounters();
-			if (!LogHash.IsMELNEMEXRecoveryState)
+			using (JournalLock.Take(main.DirectoryName))
 			{
-				entries.TryGetValue(name, out (int Count, string Hash) entry);
-				counters.TryGetValue(day.FolderName, out int stored);
-				long onDisk = File.Exists(FileName) ? new FileInfo(FileName).Length : 0;
-				if (entry.Count != count || (entry.Hash ?? "") != last || stored != dayBase + count || onDisk != length)
-					throw ErrorHashFile.Leave(main.DirectoryName, FileName, "The journal was changed outside the program");
+				Directory.CreateDirectory(day.FullName);
+				Dictionary<string, (int Count, string Hash)> entries = day.ReadEntries();
+				SortedDictionary<string, int> counters = main.ReadCounters();
+				if (LogHash.IsMELNEMEXRecoveryState && !File.Exists(FileName))
+				{
+					// the repair renewed the journal under this writer: a new chain
+					count = 0;
+					last = "";
+					length = 0;
+				}
+				else if (!LogHash.IsMELNEMEXRecoveryState)
+				{
+					entries.TryGetValue(name, out (int Count, string Hash) entry);
+					counters.TryGetValue(day.FolderName, out int stored);
+					long onDisk = File.Exists(FileName) ? new FileInfo(FileName).Length : 0;
+					if (entry.Count != count || (entry.Hash ?? "") != last || stored != entries.Values.Sum(e => e.Count) || onDisk != length)
+						throw ErrorHashFile.Leave(main.DirectoryName, FileName, "The journal was changed outside the program");
+				}
+				string hash = LogHash.Next(last, text);
+				string line = hash + "\t" + text + Environment.NewLine;
+				File.AppendAllText(FileName, line, utf8);
+				length += utf8.GetByteCount(line);
+				last = hash;
+				count++;
+				entries[name] = (count, last);
+				day.WriteEntries(entries);
+				counters[day.FolderName] = entries.Values.Sum(e => e.Count);
+				main.WriteCounters(counters);
 			}
-			string hash = LogHash.Next(last, text);
-			string line = hash + "\t" + text + Environment.NewLine;
-			File.AppendAllText(FileName, line, utf8);
-			length += utf8.GetByteCount(line);
-			last = hash;
-			count++;
-			entries[name] = (count, last);
-			day.WriteEntries(entries);
-			counters[day.FolderName] = dayBase + count;
-			main.WriteCounters(counters);
 		}
 
 		/// <summary>Throws, leaving an error marker, when the file is missing, unlisted or does not match its hashes.</summary>
@@ -65,6 +74,12 @@ namespace obveza.Logs
 			string full = Path.GetFullPath(file);
 			string root = Path.GetDirectoryName(Path.GetDirectoryName(full));
 			var fileDay = new HashedDateLogsDirectory(new HashedMainLogsDirectory(root), Path.GetFileName(Path.GetDirectoryName(full)));
+			using (JournalLock.Take(root))
+				Check(root, full, fileDay);
+		}
+
+		static void Check(string root, string full, HashedDateLogsDirectory fileDay)
+		{
 			if (!fileDay.ReadEntries().TryGetValue(Path.GetFileName(full), out (int Count, string Hash) entry))
 				throw ErrorHashFile.Leave(root, full, "The file is not listed in " + fileDay.HashName);
 			if (!File.Exists(full))

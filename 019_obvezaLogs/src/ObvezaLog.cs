@@ -37,7 +37,8 @@ namespace obveza.Logs
 		/// <summary>Debug, Trace and Detailed records are written only while set.</summary>
 		public static bool UseTrace { get; set; }
 		public static string LogFileName => writer?.FileName;
-		public static string LastCrashLogFileName { get; } = Path.Combine(Path.GetTempPath(), "obvezaLogCrash.txt");
+		/// <summary>One crash report per account: the temp folder may be shared by all accounts.</summary>
+		public static string LastCrashLogFileName { get; } = Path.Combine(Path.GetTempPath(), "obvezaLogCrash." + Environment.UserName + ".txt");
 
 		/// <summary>Checks the tree and opens a new log file; returns the error instead of throwing.</summary>
 		public static Exception Init(HashedMainLogsDirectory dir, string app, string eventSrc)

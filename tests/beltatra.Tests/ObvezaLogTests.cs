@@ -51,6 +51,37 @@ namespace beltatra.Tests
 		}
 
 		[Fact]
+		public void TwoWritersOfOneDayWriteInTurn()
+		{
+			HashedMainLogsDirectory dir = NewJournal();
+			ObvezaLog.Done();
+			var first = new LogWriter(dir, "first");
+			first.Write("one");
+			var second = new LogWriter(dir, "second");
+			second.Write("two");
+			first.Write("three");
+			second.Write("four");
+
+			Assert.Equal(4, dir.GetDateRecordCounters().Single().Value);
+			Assert.Null(ObvezaLog.Init(dir, "test", "test"));
+			Assert.False(ErrorHashFile.exists());
+		}
+
+		[Fact]
+		public void WriterKeptOverARepairStartsANewChain()
+		{
+			HashedMainLogsDirectory dir = NewJournal();
+			LogHash.IsMELNEMEXRecoveryState = true;
+			ObvezaLog.Print(LogMsgTypes.Info, "act", "before the repair");
+			Directory.Delete(Path.GetDirectoryName(ObvezaLog.LogFileName), true);
+			File.Delete(MainLogsHashFile.FileName);
+			ObvezaLog.Print(LogMsgTypes.Info, "act", "after the repair");
+
+			LogHash.IsMELNEMEXRecoveryState = false;
+			Assert.Null(ObvezaLog.Init(dir, "test", "test"));
+		}
+
+		[Fact]
 		public void InitOnTreeWithRemovedFileReturnsTheError()
 		{
 			HashedMainLogsDirectory dir = NewJournal();
