@@ -112,12 +112,22 @@ namespace beltatra.Oper
 		protected override void OnLoad(EventArgs e)
 		{
 			base.OnLoad(e);
+			DocView.View.BeforeDeleteRecordControl += ConfirmDelete;
+			MsgView.View.BeforeDeleteRecordControl += ConfirmDelete;
 			OperFormLoad?.Invoke(this, EventArgs.Empty);
+		}
+
+		/// <summary>Delete in the lists removes a record only once the operator says Yes.</summary>
+		private bool ConfirmDelete(IStorageForGui stg, string key)
+		{
+			return MsgBox.Show(this, string.Format(Resources.operDeleteQuestion, key), Resources.formDelete, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes;
 		}
 
 		/// <summary>The lists outlive the window: the start's Done keeps their layout.</summary>
 		protected override void OnFormClosed(FormClosedEventArgs e)
 		{
+			DocView.View.BeforeDeleteRecordControl -= ConfirmDelete;
+			MsgView.View.BeforeDeleteRecordControl -= ConfirmDelete;
 			DocView.View.Parent = null;
 			MsgView.View.Parent = null;
 			base.OnFormClosed(e);
