@@ -27,7 +27,8 @@ namespace beltatra.Common.UI
         public static int arrCount;
         /// <summary>True when the report was made from a document, so its layout can be switched.</summary>
         public static bool frg;
-        public static bool PrintWithPreview = true;
+        /// <summary>Off: nothing asks for the preview, which shows an empty page under Mono.</summary>
+        public static bool PrintWithPreview;
 
         static readonly List<string> tmpFiles = new List<string>();
 

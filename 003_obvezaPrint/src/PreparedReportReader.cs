@@ -63,12 +63,15 @@ namespace obveza.Print
 
         /// <summary>
         /// Fits the lines into the page less the report's margins and starts from the first page.
+        /// The area is in points, the unit ReportPrinter draws in (Mono draws text in points whatever
+        /// the unit), and comes from the paper: Mono's Bounds already leave out the page margins.
         /// </summary>
         public void init(float fontHeight, PageSettings pageSettings)
         {
-            const float mm = 100f / 25.4f;
-            Rectangle b = pageSettings.Bounds;
-            area = RectangleF.FromLTRB(b.Left + Margins[0] * mm, b.Top + Margins[1] * mm, b.Right - Margins[2] * mm, b.Bottom - Margins[3] * mm);
+            const float mm = 72f / 25.4f, pt = 72f / 100f;
+            PaperSize p = pageSettings.PaperSize;
+            SizeF b = pageSettings.Landscape ? new SizeF(p.Height * pt, p.Width * pt) : new SizeF(p.Width * pt, p.Height * pt);
+            area = RectangleF.FromLTRB(Margins[0] * mm, Margins[1] * mm, b.Width - Margins[2] * mm, b.Height - Margins[3] * mm);
             lineHeight = fontHeight;
             LinesPerPage = Math.Max(1, (int)(area.Height / fontHeight));
             page = line = 0;

@@ -35,6 +35,7 @@ namespace obveza.Print
             document.BeginPrint += (s, e) => reader.stopPrinting();
             document.PrintPage += (s, e) =>
             {
+                e.Graphics.PageUnit = GraphicsUnit.Point;
                 if (reader.IsNeedInit)
                     reader.init(font.GetHeight(e.Graphics), e.PageSettings);
                 e.HasMorePages = reader.printPageTo(e.Graphics);
