@@ -51,16 +51,19 @@ namespace beltatra.Common.UI {
       tbUserName.ReadOnly = bEditMode;
 
       tbRole.Text = UserTools.GetUserRoleName(role);
+      btnOk.DialogResult = DialogResult.None;
       btnOk.Click += btnOk_Click;
     }
 
     /// <summary>
-    /// OK is refused while the user name is empty.
+    /// OK is refused while the user name is empty. The button itself closes nothing: under Mono a
+    /// button's DialogResult closes the modal form before this handler runs.
     /// </summary>
     private void btnOk_Click(object sender, EventArgs e) {
       if (string.IsNullOrEmpty(tbUserName.Text.Trim())) {
-        DialogResult = DialogResult.None;
         MsgBox.Show(Resources.usrDlgUsernameHint, Resources.usrDlgFormCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+      } else {
+        DialogResult = DialogResult.OK;
       }
     }
 
