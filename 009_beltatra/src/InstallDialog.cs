@@ -18,7 +18,7 @@ namespace beltatra
     {
         private readonly ComboBox cbStgType = EnumBox(typeof(StorageType));
         private readonly ComboBox cbAuthType = EnumBox(typeof(StorageAuthenticationType));
-        private readonly ComboBox cbRole = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
+        private readonly ComboBox cbRole = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, FormattingEnabled = true };
         private readonly CheckBox chDelayLoad = new CheckBox { Text = Resource.installDelayLoad, AutoSize = true };
         private readonly TextBox tbServer = new TextBox(), tbBase = new TextBox();
         private readonly ListView lvUsers = new ListView { View = View.Details, FullRowSelect = true, Dock = DockStyle.Fill };
@@ -32,6 +32,7 @@ namespace beltatra
             ClientSize = new Size(520, 420);
             foreach (UserRole role in new[] { UserRole.Operator, UserRole.Administrator, UserRole.AuthorizedBeltatraJournalEditor })
                 cbRole.Items.Add(role);
+            cbRole.Format += (s, e) => e.Value = UserTools.GetUserRoleName((UserRole)e.ListItem);
             cbRole.SelectedIndex = 0;
             lvUsers.Columns.Add(Resource.installUserName, 150);
             lvUsers.Columns.Add(Resource.installFullName, 200);
