@@ -211,8 +211,8 @@ namespace beltatra.MELNEMEX
 			if (dlg.ShowDialog(this) != DialogResult.OK)
 				return;
 			BeltatraUsr.Options[LOG_DIR_OPTION] = dlg.Dir;
-			// The same rule as logrecovery: the backup stays within the workstation's tree.
-			if (!Path.GetFullPath(dlg.Dir).StartsWith(Directory.GetParent(Directory.GetCurrentDirectory()).FullName))
+			// The same rule as logrecovery: the backup stays within the workstation's tree; an empty folder is refused alike.
+			if (string.IsNullOrWhiteSpace(dlg.Dir) || !Path.GetFullPath(dlg.Dir).StartsWith(Directory.GetParent(Directory.GetCurrentDirectory()).FullName))
 				throw new ObvezaApplicationException(Resources.melWrongDirectory);
 
 			var root = new DirectoryInfo(Directories.Common.Log);
