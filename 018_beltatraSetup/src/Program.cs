@@ -8,7 +8,7 @@ namespace _beltatraSetup
 	{
 		/// <summary>
 		/// Without a folder on the command line the setup window runs; with one (beside /NP) the
-		/// console installer installs into it.
+		/// console installer installs into it; its failure is printed and the exit code is 1.
 		/// </summary>
 		[STAThread]
 		static void Main(string[] args)
@@ -17,7 +17,15 @@ namespace _beltatraSetup
 			if (directory == null)
 				ClassStart.Start();
 			else
-				new ConsoleInstaller("OBVEZA-BELTATRA", "beltatra.exe") { CultureName = CultureInfo.CurrentCulture.Name }.Run(directory);
+				try
+				{
+					new ConsoleInstaller("OBVEZA-BELTATRA", "beltatra.exe") { CultureName = CultureInfo.CurrentCulture.Name }.Run(directory);
+				}
+				catch (Exception ex)
+				{
+					Console.Error.WriteLine(ex.Message);
+					Environment.ExitCode = 1;
+				}
 		}
 
 		internal static bool IsAdmin()
