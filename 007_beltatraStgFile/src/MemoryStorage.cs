@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
+using obveza.Tools;
 using cos.Ufebs;
 
 namespace beltatra.Stg.File
@@ -21,6 +22,7 @@ namespace beltatra.Stg.File
 		private readonly Dictionary<int, Dictionary<string, List<string>>> _indexes = new Dictionary<int, Dictionary<string, List<string>>>();
 		private long _lastId;
 		private string _tableFileName;
+		private (DateTime, long) _seen;
 
 		public event Action<StorageAttributes> OnAddRecord;
 		public event Action<StorageAttributes> OnDeleteRecord;
@@ -93,11 +95,20 @@ namespace beltatra.Stg.File
 		/// <summary>   Ids are never reused: the last one given is kept in the table file. </summary>
 		public string NewRecordId()
 		{
-			return (++_lastId).ToString();
+			using (Change()) return (++_lastId).ToString();
 		}
 
 		/// <summary>   Adds the record with its RecId, replacing a record with the same id. </summary>
 		public void AddRecord(StorageAttributes attributes)
+		{
+			using (Change())
+			{
+				Add(attributes);
+				Save();
+			}
+		}
+
+		private void Add(StorageAttributes attributes)
 		{
 			StorageAttributes record = new StorageAttributes(_template) { RecId = attributes.RecId };
 			Copy(attributes, record);
@@ -106,17 +117,19 @@ namespace beltatra.Stg.File
 			Index(record);
 			if (long.TryParse(record.RecId, out long id) && id > _lastId) _lastId = id;
 			OnAddRecord?.Invoke(record);
-			Save();
 		}
 
 		/// <summary>   Sets the given fields; the record id stays. </summary>
 		public void UpdateRecord(string recordId, StorageAttributes attributes)
 		{
-			StorageAttributes record = FindRecordAttributes(recordId);
-			Unindex(record);
-			Copy(attributes, record);
-			Index(record);
-			Save();
+			using (Change())
+			{
+				StorageAttributes record = FindRecordAttributes(recordId);
+				Unindex(record);
+				Copy(attributes, record);
+				Index(record);
+				Save();
+			}
 		}
 
 		private static void Copy(StorageAttributes source, StorageAttributes target)
@@ -131,39 +144,76 @@ namespace beltatra.Stg.File
 		/// </summary>
 		public bool UpdateState(string recordId, DocState state, bool force)
 		{
-			StorageAttributes record = FindRecordAttributes(recordId);
-			if (!force && state <= record.State) return false;
-			record.State = state;
-			Save();
-			return true;
+			using (Change())
+			{
+				StorageAttributes record = FindRecordAttributes(recordId);
+				if (!force && state <= record.State) return false;
+				record.State = state;
+				Save();
+				return true;
+			}
 		}
 
 		public void UpdateStateAndResponse(string recordId, DocState state, string response)
 		{
-			StorageAttributes record = FindRecordAttributes(recordId);
-			record.State = state;
-			record[StorageAttribute.Response] = response;
-			Save();
+			using (Change())
+			{
+				StorageAttributes record = FindRecordAttributes(recordId);
+				record.State = state;
+				record[StorageAttribute.Response] = response;
+				Save();
+			}
 		}
 
 		public void DeleteRecord(string recordId)
 		{
-			StorageAttributes record = FindRecordAttributes(recordId);
-			Unindex(record);
-			_records.Remove(recordId);
-			OnDeleteRecord?.Invoke(record);
-			Save();
+			using (Change())
+			{
+				StorageAttributes record = FindRecordAttributes(recordId);
+				Unindex(record);
+				_records.Remove(recordId);
+				OnDeleteRecord?.Invoke(record);
+				Save();
+			}
 		}
 
 		public void Clear()
 		{
-			foreach (var record in _records.Values.ToArray())
+			using (Change())
 			{
-				_records.Remove(record.RecId);
-				OnDeleteRecord?.Invoke(record);
+				foreach (var record in _records.Values.ToArray())
+				{
+					_records.Remove(record.RecId);
+					OnDeleteRecord?.Invoke(record);
+				}
+				foreach (var index in _indexes.Values) index.Clear();
+				Save();
 			}
-			foreach (var index in _indexes.Values) index.Clear();
-			Save();
+		}
+
+		/// <summary>
+		/// Several processes may share the table file: a change holds its lock, so the others wait, and
+		/// starts from the file as the last change left it, read again when another process wrote it.
+		/// Null while the index is not saved to a file.
+		/// </summary>
+		public IDisposable Change()
+		{
+			if (_tableFileName == null) return null;
+			FileLock fileLock = FileLock.Take(_tableFileName + ".lock");
+			try
+			{
+				if (Stamp(_tableFileName) != _seen)
+				{
+					foreach (var record in _records.Values.ToArray()) OnDeleteRecord?.Invoke(record);
+					Load(_tableFileName, true);
+				}
+			}
+			catch (Exception)
+			{
+				fileLock.Dispose();
+				throw;
+			}
+			return fileLock;
 		}
 
 		/// <summary>   Reads the table file (a missing file is an empty storage); with keepSaved later changes are written to it. </summary>
@@ -182,9 +232,10 @@ namespace beltatra.Stg.File
 						if (reader.LocalName != RECORD) continue;
 						var record = new StorageAttributes();
 						while (reader.MoveToNextAttribute()) record[StorageAttributes.GetAttribute(reader.LocalName)] = reader.Value;
-						AddRecord(record);
+						Add(record);
 					}
 			if (keepSaved) _tableFileName = tableFileName;
+			_seen = Stamp(tableFileName);
 		}
 
 		private void Save()
@@ -202,6 +253,13 @@ namespace beltatra.Stg.File
 				}
 				writer.WriteEndElement();
 			}
+			_seen = Stamp(_tableFileName);
+		}
+
+		private static (DateTime, long) Stamp(string tableFileName)
+		{
+			var file = new System.IO.FileInfo(tableFileName);
+			return file.Exists ? (file.LastWriteTimeUtc, file.Length) : (DateTime.MinValue, 0);
 		}
 	}
 }

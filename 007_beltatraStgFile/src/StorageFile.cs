@@ -92,6 +92,7 @@ namespace beltatra.Stg.File
 		{
 			string recordId;
 			lock (_lockThis)
+			using (_records.Change())
 			{
 				CheckInit();
 				recordId = _records.NewRecordId();

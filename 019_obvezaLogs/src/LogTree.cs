@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
-using System.Threading;
+using obveza.Tools;
 
 namespace obveza.Logs
 {
@@ -24,6 +24,7 @@ namespace obveza.Logs
 	public class HashedMainLogsDirectory
 	{
 		internal const string HashFileName = "logs.hash";
+		internal const string LockFileName = "logs.lock";
 
 		public HashedMainLogsDirectory(string logRoot)
 		{
@@ -31,6 +32,12 @@ namespace obveza.Logs
 		}
 
 		public string DirectoryName { get; }
+
+		/// <summary>While one process reads or changes the hash files, the others wait.</summary>
+		internal FileLock Lock()
+		{
+			return FileLock.Take(Path.Combine(DirectoryName, LockFileName));
+		}
 
 		public IEnumerable<LogsCounter> GetDateRecordCounters()
 		{
@@ -55,7 +62,7 @@ namespace obveza.Logs
 		/// <summary>Throws (leaving an error marker) when a day, its hash file, a count or a log file does not match.</summary>
 		internal void Verify()
 		{
-			using (JournalLock.Take(DirectoryName))
+			using (Lock())
 				VerifyLocked();
 		}
 
@@ -146,59 +153,6 @@ namespace obveza.Logs
 	public static class MainLogsHashFile
 	{
 		public static string FileName => Path.Combine(ObvezaLog.MainLogsDirectory.DirectoryName, HashedMainLogsDirectory.HashFileName);
-	}
-
-	/// <summary>
-	/// The lock file logs.lock in the journal root: while one process reads or changes the hash files, the
-	/// others wait. Taken again by the same thread it is only counted.
-	/// </summary>
-	internal sealed class JournalLock : IDisposable
-	{
-		internal const string FileName = "logs.lock";
-		static readonly object gate = new object();
-		static readonly JournalLock instance = new JournalLock();
-		static FileStream held;
-		static int depth;
-
-		internal static JournalLock Take(string root)
-		{
-			Monitor.Enter(gate);
-			try
-			{
-				if (depth == 0)
-				{
-					var file = new FileStream(Path.Combine(root, FileName), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
-					while (true)
-						try
-						{
-							file.Lock(0, 1);
-							break;
-						}
-						catch (IOException)
-						{
-							Thread.Sleep(10);
-						}
-					held = file;
-				}
-				depth++;
-				return instance;
-			}
-			catch (Exception)
-			{
-				Monitor.Exit(gate);
-				throw;
-			}
-		}
-
-		public void Dispose()
-		{
-			if (--depth == 0)
-			{
-				held.Dispose();
-				held = null;
-			}
-			Monitor.Exit(gate);
-		}
 	}
 
 	/// <summary>A marker left in the journal root when a check finds a damaged file; the repair archives and removes it.</summary>

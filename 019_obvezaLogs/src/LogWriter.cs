@@ -35,7 +35,7 @@ namespace obveza.Logs
 		/// <summary>Several processes may write one day: each keeps its own file, and the hash files change under the journal lock.</summary>
 		internal void Write(string text)
 		{
-			using (JournalLock.Take(main.DirectoryName))
+			using (main.Lock())
 			{
 				Directory.CreateDirectory(day.FullName);
 				Dictionary<string, (int Count, string Hash)> entries = day.ReadEntries();
@@ -73,9 +73,9 @@ namespace obveza.Logs
 		{
 			string full = Path.GetFullPath(file);
 			string root = Path.GetDirectoryName(Path.GetDirectoryName(full));
-			var fileDay = new HashedDateLogsDirectory(new HashedMainLogsDirectory(root), Path.GetFileName(Path.GetDirectoryName(full)));
-			using (JournalLock.Take(root))
-				Check(root, full, fileDay);
+			var journal = new HashedMainLogsDirectory(root);
+			using (journal.Lock())
+				Check(root, full, new HashedDateLogsDirectory(journal, Path.GetFileName(Path.GetDirectoryName(full))));
 		}
 
 		static void Check(string root, string full, HashedDateLogsDirectory fileDay)

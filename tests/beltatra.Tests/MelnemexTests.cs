@@ -55,7 +55,7 @@ namespace beltatra.Tests
 
 			Assert.Equal(2, MELNEMEXForm.ClearStorage(stg, date));
 			Assert.Equal(new[] { ids[2] }, stg.Find(null));
-			Assert.Equal(new[] { "acp.rec", "acp00000003.dat" }, Directory.GetFiles(stg.Directory).Select(Path.GetFileName).OrderBy(n => n));
+			Assert.Equal(new[] { "acp.rec", "acp.rec.lock", "acp00000003.dat" }, Directory.GetFiles(stg.Directory).Select(Path.GetFileName).OrderBy(n => n));
 		}
 
 		[Fact]

@@ -52,6 +52,27 @@ namespace beltatra.Tests
 		}
 
 		[Fact]
+		public void TwoOpenersOfOneStorageKeepEachOthersChanges()
+		{
+			var sd = Sd("usr");
+			var first = new StorageFile(sd);
+			first.Init();
+			string kept = first.Insert(new byte[] { 1 }, Ed("1", DocState.Registered));
+			var second = new StorageFile(sd);
+			second.Init();
+			string added = second.Insert(new byte[] { 2 }, Ed("2", DocState.Registered));
+
+			first.UpdateAttributes(kept, new StorageAttributes { Control = true });
+			string third = first.Insert(new byte[] { 3 }, Ed("3", DocState.Registered));
+
+			var reopened = new StorageFile(sd);
+			reopened.Init();
+			Assert.Equal(new[] { kept, added, third }, reopened.Find(null));
+			Assert.True(reopened.SelectData(added, out byte[] data));
+			Assert.Equal(new byte[] { 2 }, data);
+		}
+
+		[Fact]
 		public void FindAppliesEveryFilterCondition()
 		{
 			var stg = new StorageFile(Sd("err"));
