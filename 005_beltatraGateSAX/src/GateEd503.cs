@@ -170,18 +170,24 @@ namespace beltatra.Gate.SAX
 		protected void process(GateMessage sourceGateMessage)
 		{
 			var msg = sourceGateMessage as SwiftMtGateMessage;
-			SwiftDocument sd = createSwiftDocument(msg);
-			// The parsed document holds what is needed, so the source is closed straight away.
-			msg.CloseSource();
+			try
+			{
+				SwiftDocument sd = createSwiftDocument(msg);
+				// The parsed document holds what is needed, so the source is closed straight away.
+				msg.CloseSource();
 
-			// With Renum on, every message takes the next number from the "swift" sequence.
-			string swift = beltatraCfg.Swift.Renum ? sd.GetRenumberedSwift(BeltatraSeq.GetNextNo(SequenceType.Swift, "swift")) : sd.Swift;
-			var sc = new SwiftContainer(sd.H1.TerminalSessionNum, "MT" + sd.H2.MsgType, swift);
+				// With Renum on, every message takes the next number from the "swift" sequence.
+				string swift = beltatraCfg.Swift.Renum ? sd.GetRenumberedSwift(BeltatraSeq.GetNextNo(SequenceType.Swift, "swift")) : sd.Swift;
+				var sc = new SwiftContainer(sd.H1.TerminalSessionNum, "MT" + sd.H2.MsgType, swift);
 
-			addToTable(msg, sc, sd);
-
-			//Если файл последний то строки, которые остались не создадут документ так как не хватает места
-			if (msg.IsLastFile) clearTable();
+				addToTable(msg, sc, sd);
+			}
+			finally
+			{
+				// The last file of a listing flushes every pending envelope, also when it is refused,
+				// so no file waits for the next listing.
+				if (msg.IsLastFile) clearTable();
+			}
 		}
 
 		/// <summary>

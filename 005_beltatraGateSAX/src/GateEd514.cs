@@ -158,18 +158,24 @@ namespace beltatra.Gate.SAX
 		protected void process(GateMessage sourceGateMessage)
 		{
 			var swiftMessage = sourceGateMessage as SwiftMxGateMessage;
-			// The length has to be read while the stream is still open.
-			swiftMessage.FileLength = swiftMessage.InputStream.Length;
-			var swiftMxDocument = createSwiftMxDocument(swiftMessage);
-			swiftMessage.CloseSource();
-			var swiftMxContainer = new SwiftMxContainer(swiftMxDocument.SwiftMxHeader.BizMsgIdr,
-				swiftMxDocument.SwiftMxHeader.MsgDefIdr, swiftMxDocument.Base64Document);
-			AddToTable(swiftMessage, swiftMxContainer, swiftMxDocument);
-			// The last file of a listing flushes every pending envelope, so no file waits for the
-			// next listing.
-			if (swiftMessage.IsLastFile)
+			try
 			{
-				clearTable();
+				// The length has to be read while the stream is still open.
+				swiftMessage.FileLength = swiftMessage.InputStream.Length;
+				var swiftMxDocument = createSwiftMxDocument(swiftMessage);
+				swiftMessage.CloseSource();
+				var swiftMxContainer = new SwiftMxContainer(swiftMxDocument.SwiftMxHeader.BizMsgIdr,
+					swiftMxDocument.SwiftMxHeader.MsgDefIdr, swiftMxDocument.Base64Document);
+				AddToTable(swiftMessage, swiftMxContainer, swiftMxDocument);
+			}
+			finally
+			{
+				// The last file of a listing flushes every pending envelope, also when it is
+				// refused, so no file waits for the next listing.
+				if (swiftMessage.IsLastFile)
+				{
+					clearTable();
+				}
 			}
 		}
 

@@ -2,6 +2,7 @@ namespace beltatra.Common.Tools
 {
     using System;
     using System.IO;
+    using beltatra.Cfg.ConfigMappers;
     using beltatra.Cfg.Helpers;
     using beltatra.Stg;
     using cos.Ufebs;
@@ -18,11 +19,14 @@ namespace beltatra.Common.Tools
         public static event Action<string> ReceiveEd574ModeByReglament;
 
         /// <summary>
-        /// Takes in an ED574: updates the SWIFT BIC directory and opens the day the message is dated.
+        /// Takes in an ED574: updates the SWIFT BIC directory (in a service-office work mode also the
+        /// service office's, Spr\swiftso.nsi) and opens the day the message is dated.
         /// </summary>
         public static int ReceiveEd574(ED574 ed574)
         {
             var result = SwiftBic.Instance.processED574(ed574);
+            if (beltatraCfg.IsServiceOfficeWorkMode())
+                ServiceOfficeSwiftBic.Instance.processED574(ed574);
             ReceiveEd574ModeByReglament?.Invoke(ed574.EDDate);
             return result;
         }

@@ -8,6 +8,7 @@ using beltatra.Cfg;
 using beltatra.Cfg.ConfigMappers;
 using beltatra.Cfg.Helpers;
 using beltatra.Common.Tools;
+using beltatra.Common.Tools.XmlValidation;
 using beltatra.Gate;
 using beltatra.Stg;
 using beltatra.Stg.File;
@@ -30,6 +31,7 @@ namespace beltatra.Tests
 	{
 		const string A = "AAAABBCCXXX", B = "DDDDEEFFXXX", Z = "ZZZZZZZZXXX", SO = "BeltatraWorkMode = ServiceOffice\nMode = IntegrationAutomaticHandling\n";
 		static readonly string Key = MakeKey();
+		static readonly string Install = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "install");
 		readonly string _journal;
 
 		public GateTests()
@@ -65,8 +67,8 @@ namespace beltatra.Tests
 			return Path.Combine(dir, "sign.pfx");
 		}
 
-		/// <summary>Puts the files (name, content, ...) into the input folder Exg/folder and runs the gates until it is empty.</summary>
-		static void Run(string cfg, string folder, params string[] files)
+		/// <summary>Loads the configuration, the numbering and the directories as the start does.</summary>
+		static void Configure(string cfg)
 		{
 			Directory.CreateDirectory(Directories.Common.Cfg);
 			File.WriteAllText(Path.Combine(Directories.Common.Cfg, "beltatra.cfg"), "[Mode]\n" + cfg + "\n[ServiceOfficeClients]\nClients = " + A + "#1111111111#01\n");
@@ -74,6 +76,12 @@ namespace beltatra.Tests
 			BeltatraSeq.Init("1111111111");
 			SwiftBic.Instance.Init();
 			ServiceOfficeSwiftBic.Instance.Init();
+		}
+
+		/// <summary>Puts the files (name, content, ...) into the input folder Exg/folder and runs the gates until it is empty.</summary>
+		static void Run(string cfg, string folder, params string[] files)
+		{
+			Configure(cfg);
 			BeltatraStg.Create(Path.GetDirectoryName(typeof(StorageFile).Assembly.Location));
 			BeltatraStg.InitDocumentStg();
 			BeltatraStg.InitErrorStg();
@@ -142,6 +150,23 @@ namespace beltatra.Tests
 		}
 
 		[Fact]
+		public void AgentWithValidationTakesAValidEnvelopeAndRefusesABadDocumentInIt()
+		{
+			// The schemas and their map as the install tree ships them.
+			foreach (string dir in new[] { Directories.Common.Cfg, Directories.Common.Xsd, Directories.Common.Tmp })
+				Directory.CreateDirectory(dir);
+			File.Copy(Path.Combine(Install, "Cfg", "hashmap.cfg"), Path.Combine(Directories.Common.Cfg, "hashmap.cfg"));
+			foreach (string xsd in Directory.GetFiles(Path.Combine(Install, "Xsd"), "*.xsd"))
+				File.Copy(xsd, Path.Combine(Directories.Common.Xsd, Path.GetFileName(xsd)));
+			XmlValidators.InitUfebsValidator();
+			string soap = "<?xml version='1.0'?><Envelope xmlns='http://www.w3.org/2003/05/soap-envelope'><Header><MessageInfo><To>uic:2222222222</To><From>uic:1111111111</From></MessageInfo></Header>"
+				+ "<Body><ED501 xmlns='urn:beltatra:ufebs:1.0'><EDNo>{0}</EDNo><EDDate>2024-01-15</EDDate><EDAuthor>1111111111</EDAuthor>{1}</ED501></Body></Envelope>";
+			Run("Mode = Integration\n[Agent]\nInEnabled = True\nValidate = True", "agent/cli", "a.xml", string.Format(soap, 5, ""), "b.xml", string.Format(soap, 6, "<Extra/>"));
+			AssertRecord(Records(BeltatraStg.Storages.Input).Single(), DocTypes.SoapEnvelope, DocState.SyntaxChecked, DocSource.AgentSoap, "5");
+			AssertRefused("The document does not match its XML schema");
+		}
+
+		[Fact]
 		public void OwnFormatFileBecomesASignedEd501AndAWrongNameIsRefused()
 		{
 			Run("Mode = IntegrationAutomaticHandling\n[Own]\nInEnabled = True", "own/cli", "20240115#1111111111#2222222222#17.txt", "payment", "payment.txt", "x");
@@ -166,10 +191,10 @@ namespace beltatra.Tests
 		}
 
 		[Fact]
-		public void SwiftMtFilesAreBatchedPerBicPairAndAnUnknownBicIsRefused()
+		public void SwiftMtFilesAreBatchedPerBicPairAndFlushedWhenTheLastFileIsRefused()
 		{
 			Run("[Swift]\nInEnabled = True\nRefreshInterval = 1", "swift/cli",
-				"a.mt", Mt(Z, B, "1"), "b.mt", Mt(A, B, "2"), "c.mt", Mt(A, B, "3"), "d.mt", Mt(B, A, "4"));
+				"a.mt", Mt(A, B, "2"), "b.mt", Mt(A, B, "3"), "c.mt", Mt(B, A, "4"), "d.mt", Mt(Z, B, "1"));
 			var records = Records(BeltatraStg.Storages.Input);
 			Assert.All(records, r => Assert.Equal(new object[] { DocTypes.ED503, DocState.SyntaxChecked }, new object[] { r.DocType, r.State }));
 			var batches = records.Select(Doc<ED503>).OrderBy(e => e.SWIFTContainer.Count).ToArray();
@@ -179,14 +204,22 @@ namespace beltatra.Tests
 		}
 
 		[Fact]
-		public void ServiceOfficeSwiftMtFileBecomesAnEd503AndAnUnknownReceiverIsRefused()
+		public void ServiceOfficeSwiftMtReceiversComeFromTheShippedDirectoryAndAnEd574()
 		{
-			Run(SO + "[ServiceOffice]\nSwiftMtEnabled = True", "swift/clisb",
-				"20240115#" + A + "#" + B + "#7.ED503", Mt(A, B, "1"), "20240115#" + A + "#" + Z + "#8.ED503", Mt(A, Z, "2"));
-			var record = Records(BeltatraStg.Storages.Input).Single();
-			AssertRecord(record, DocTypes.ED503, DocState.SendInToSax, DocSource.Gate, "7");
-			Assert.Equal(new[] { "1111111111", "01", "2222222222" }, new[] { record.EDAuthor, record.WorkplaceNumber, Doc<ED503>(record).ActualReceiver });
-			Assert.True(Sent(record));
+			// The shipped swiftso.nsi knows ALFABYB2XXX; EPSIBYB2XXX comes in with an ED574 taken in the service-office mode.
+			File.Copy(Path.Combine(Install, "Spr", "swiftso.nsi"), Path.Combine(Directories.Common.Spr, "swiftso.nsi"), true);
+			Configure(SO);
+			var ed574 = new ED574 { DictionMode = "2", EDAuthor = "4525000000", EDDate = "2024-03-04", EDNo = "7" };
+			ed574.CosCustomerInfo.Add(new CosCustomerInfo { UIS = "1000000005", SWIFTBIC = "EPSIBYB2XXX", Name = "New", Enabled503 = true });
+			OpenDayUtils.ReceiveEd574(ed574);
+			const string alfa = "ALFABYB2XXX", epsi = "EPSIBYB2XXX";
+			Run(SO + "[ServiceOffice]\nSwiftMtEnabled = True", "swift/clisb", "20240115#" + A + "#" + alfa + "#7.ED503", Mt(A, alfa, "1"),
+				"20240115#" + A + "#" + epsi + "#8.ED503", Mt(A, epsi, "2"), "20240115#" + A + "#" + Z + "#9.ED503", Mt(A, Z, "3"));
+			var records = Records(BeltatraStg.Storages.Input).OrderBy(r => r.EDNo).ToArray();
+			AssertRecord(records[0], DocTypes.ED503, DocState.SendInToSax, DocSource.Gate, "7");
+			Assert.Equal(new[] { "7:1000000001", "8:1000000005" }, records.Select(r => r.EDNo + ":" + Doc<ED503>(r).ActualReceiver));
+			Assert.Equal(new[] { "1111111111", "01" }, new[] { records[0].EDAuthor, records[0].WorkplaceNumber });
+			Assert.True(Sent(records[0]));
 			AssertRefused("The receiver BIC " + Z);
 		}
 

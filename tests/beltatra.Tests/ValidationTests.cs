@@ -32,7 +32,7 @@ namespace beltatra.Tests
 		public void UfebsDocumentPassesMissingOrUnknownElementFails()
 		{
 			Init();
-			Assert.Equal(1, XmlValidators.UfebsValidator.SchemaCount);
+			Assert.Equal(2, XmlValidators.UfebsValidator.SchemaCount);
 			var ed = new ED540 { EDNo = "12", EDDate = "2024-05-02", EDAuthor = "0123456789", ExchangeTypeCode = "1" };
 			XmlValidators.UfebsValidator.ValidateEsid(ed);
 			ed.EDAuthor = null;

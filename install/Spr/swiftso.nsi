@@ -1,0 +1,6 @@
+4525000000#2024-03-01#1
+0123456789#SMPLBYB2#1#1#Sample bank
+1000000001#ALFABYB2XXX#1#1#Alfa made-up bank
+1000000002#BETABYB2,BETABYB2BRX#1#0#Beta made-up bank
+1000000003#GAMMBYB2#0#1#Gamma made-up bank
+1000000004##1#0#Delta made-up participant without a BIC
