@@ -46,7 +46,10 @@ namespace beltatra.Oper
 			ClientSize = new Size(900, 600);
 			StartPosition = FormStartPosition.CenterScreen;
 			_tabs.TabPages.Add(Page(Resources.operDocuments, DocView.View));
-			_tabs.TabPages.Add(Page(Resources.operMessages, MsgView.View));
+			var messages = new SplitContainer { Orientation = Orientation.Horizontal };
+			messages.Panel1.Controls.Add(Box(Resources.operSent, MsgView.View));
+			messages.Panel2.Controls.Add(Box(Resources.operReceived, RcvView.View));
+			_tabs.TabPages.Add(Page(Resources.operMessages, messages));
 			var status = new StatusStrip();
 			status.Items.AddRange(new ToolStripItem[] { _day, _uic });
 			var menu = new MenuStrip();
@@ -120,6 +123,7 @@ namespace beltatra.Oper
 		{
 			DocView.View.Parent = null;
 			MsgView.View.Parent = null;
+			RcvView.View.Parent = null;
 			base.OnFormClosed(e);
 		}
 
@@ -230,6 +234,14 @@ namespace beltatra.Oper
 			content.Dock = DockStyle.Fill;
 			page.Controls.Add(content);
 			return page;
+		}
+
+		private static GroupBox Box(string text, Control content)
+		{
+			var box = new GroupBox { Text = text, Dock = DockStyle.Fill };
+			content.Dock = DockStyle.Fill;
+			box.Controls.Add(content);
+			return box;
 		}
 
 		private static ToolStripMenuItem Menu(string text, params ToolStripItem[] items)

@@ -736,6 +736,7 @@ namespace beltatra
             WaitBox.Show(Resource.beltatraCoreLogApplicationClosing, 22);
             DocView.Done();
             MsgView.Done();
+            RcvView.Done();
 
             WaitBox.Step();
             GateStop();

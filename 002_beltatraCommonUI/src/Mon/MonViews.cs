@@ -21,13 +21,28 @@ namespace beltatra.Mon
     }
 
     /// <summary>
-    /// The list of messages: the sent messages first (MasterStorage may be the received ones).
+    /// The list of messages sent (the send storage); RcvView lists the received ones.
     /// </summary>
     public static class MsgView
     {
         static MasterDetailControl view;
 
         public static MasterDetailControl View => view ?? (view = MonView.Create("MsgView", BeltatraStg.Storages.Send));
+
+        public static void Done()
+        {
+            MonView.Done(ref view);
+        }
+    }
+
+    /// <summary>
+    /// The list of messages received (the received storage the exchange writes).
+    /// </summary>
+    public static class RcvView
+    {
+        static MasterDetailControl view;
+
+        public static MasterDetailControl View => view ?? (view = MonView.Create("RcvView", BeltatraStg.Storages.Received));
 
         public static void Done()
         {
