@@ -164,6 +164,8 @@ namespace beltatra.Oper
 				EDNo = ed.EDNo,
 				EDDate = ed.EDDate,
 				EDAuthor = ed.EDAuthor,
+				// Named as the gates name theirs: author_date_number.type (the MT gate's 1111111111_2024-01-15_7.503).
+				FileName = ed.EDAuthor + "_" + ed.EDDate + "_" + ed.EDNo + "." + (int)ed.edType,
 				UserName = BeltatraUsr.UserName
 			};
 			string id = BeltatraStg.Storages.Input.Insert(Utils.MakeSigEnvelopeStream(Utils.MakeSigEnvelope(xml.ToArray())), attributes);
