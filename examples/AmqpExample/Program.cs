@@ -27,6 +27,20 @@ namespace AmqpExample
 
             AmqpFactory.CheckConnection(authority, false, userName, password, new ConsoleAlert(), CancellationToken.None).Wait();
 
+            try
+            {
+                return Run(authority, user, pwd);
+            }
+            catch (ObvezaException e)
+            {
+                // The broker cannot be reached or refused the login: the check above has said why.
+                Console.Error.WriteLine(e.Message);
+                return 2;
+            }
+        }
+
+        private static int Run(string authority, GetPropertyWrapper user, GetPropertyWrapper pwd)
+        {
             var sender = AmqpFactory.CreateMessageSender(authority, "example", false, false, user, pwd);
             Console.WriteLine("sent: " + sender.Put("hello.txt", Encoding.UTF8.GetBytes("hello")).Processed);
             sender.Close();
