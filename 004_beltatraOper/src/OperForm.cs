@@ -46,7 +46,10 @@ namespace beltatra.Oper
 			ClientSize = new Size(900, 600);
 			StartPosition = FormStartPosition.CenterScreen;
 			_tabs.TabPages.Add(Page(Resources.operDocuments, DocView.View));
-			_tabs.TabPages.Add(Page(Resources.operMessages, MsgView.View));
+			var messages = new SplitContainer { Orientation = Orientation.Horizontal };
+			messages.Panel1.Controls.Add(Box(Resources.operSent, MsgView.View));
+			messages.Panel2.Controls.Add(Box(Resources.operReceived, RcvView.View));
+			_tabs.TabPages.Add(Page(Resources.operMessages, messages));
 			var status = new StatusStrip();
 			status.Items.AddRange(new ToolStripItem[] { _day, _uic });
 			var menu = new MenuStrip();
@@ -114,6 +117,7 @@ namespace beltatra.Oper
 			base.OnLoad(e);
 			DocView.View.BeforeDeleteRecordControl += ConfirmDelete;
 			MsgView.View.BeforeDeleteRecordControl += ConfirmDelete;
+			RcvView.View.BeforeDeleteRecordControl += ConfirmDelete;
 			OperFormLoad?.Invoke(this, EventArgs.Empty);
 		}
 
@@ -128,8 +132,10 @@ namespace beltatra.Oper
 		{
 			DocView.View.BeforeDeleteRecordControl -= ConfirmDelete;
 			MsgView.View.BeforeDeleteRecordControl -= ConfirmDelete;
+			RcvView.View.BeforeDeleteRecordControl -= ConfirmDelete;
 			DocView.View.Parent = null;
 			MsgView.View.Parent = null;
+			RcvView.View.Parent = null;
 			base.OnFormClosed(e);
 		}
 
@@ -170,6 +176,8 @@ namespace beltatra.Oper
 				EDNo = ed.EDNo,
 				EDDate = ed.EDDate,
 				EDAuthor = ed.EDAuthor,
+				// Named as the gates name theirs: author_date_number.type (the MT gate's 1111111111_2024-01-15_7.503).
+				FileName = ed.EDAuthor + "_" + ed.EDDate + "_" + ed.EDNo + "." + (int)ed.edType,
 				UserName = BeltatraUsr.UserName
 			};
 			string id = BeltatraStg.Storages.Input.Insert(Utils.MakeSigEnvelopeStream(Utils.MakeSigEnvelope(xml.ToArray())), attributes);
@@ -240,6 +248,14 @@ namespace beltatra.Oper
 			content.Dock = DockStyle.Fill;
 			page.Controls.Add(content);
 			return page;
+		}
+
+		private static GroupBox Box(string text, Control content)
+		{
+			var box = new GroupBox { Text = text, Dock = DockStyle.Fill };
+			content.Dock = DockStyle.Fill;
+			box.Controls.Add(content);
+			return box;
 		}
 
 		private static ToolStripMenuItem Menu(string text, params ToolStripItem[] items)
