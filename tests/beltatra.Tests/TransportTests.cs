@@ -2,7 +2,10 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using netDumbster.smtp;
@@ -79,6 +82,18 @@ namespace beltatra.Tests
 			var refused = new TextAlert();
 			AmqpFactory.CheckConnection("127.0.0.1:" + FreePort(), false, "guest", "secret", refused, CancellationToken.None).Wait();
 			Assert.Contains("unavailable", refused.Text.ToString());
+		}
+
+		[Fact]
+		public void AmqpTlsRefusesATrustedCertificateWithReportedErrors()
+		{
+			var store = new X509Store(StoreName.Root, StoreLocation.LocalMachine);
+			store.Open(OpenFlags.ReadOnly);
+			var trusted = store.Certificates.Cast<X509Certificate2>().First(c => c.Verify());
+			var factory = (Amqp.ConnectionFactory)typeof(AmqpFactory).GetMethod("GetFactory", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { true });
+			var check = factory.SSL.RemoteCertificateValidationCallback;
+			Assert.True(check(null, trusted, null, SslPolicyErrors.None));
+			Assert.False(check(null, trusted, null, SslPolicyErrors.RemoteCertificateNameMismatch));
 		}
 
 		[Fact]

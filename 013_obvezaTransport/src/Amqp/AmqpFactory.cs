@@ -68,12 +68,12 @@ namespace obveza.Transport.Amqp
         private static void InitSsl(ConnectionFactory connectionFactory)
         {
             var sslSettings = connectionFactory.SSL;
-            // The broker certificate is accepted only when its chain verifies on this machine; the
-            // errors reported by the stream are not consulted.
+            // The broker certificate is accepted only when the stream reports no errors (host name
+            // included) and its chain verifies on this machine.
             sslSettings.RemoteCertificateValidationCallback += (sender, brokerCertificate, chain, errors) =>
             {
                 var certificate = new X509Certificate2(brokerCertificate);
-                return certificate.Verify();
+                return errors == SslPolicyErrors.None && certificate.Verify();
             };
             // With TLS the broker authenticates the client by its certificate instead of user name
             // and password.
