@@ -268,6 +268,7 @@ namespace obveza.IbmMqTransport
                 }
 
                 // сбрасываем признак установки соединения
+                close(false);
                 QueueManager = null;
 
                 // оработка исключительных ситуаций MQ
@@ -339,6 +340,7 @@ namespace obveza.IbmMqTransport
             catch (MQException e)
             {
                 // сбрасываем признак установки соединения
+                close(false);
                 QueueManager = null;
 
                 // оработка исключительных ситуаций MQ
@@ -421,6 +423,7 @@ namespace obveza.IbmMqTransport
             catch (MQException e)
             {
                 // сбрасываем признак установки соединения
+                close(false);
                 QueueManager = null;
 
                 // оработка исключительных ситуаций MQ
@@ -483,6 +486,7 @@ namespace obveza.IbmMqTransport
             catch (MQException e)
             {
                 // сбрасываем признак установки соединения
+                close(false);
                 QueueManager = null;
 
                 // оработка исключительных ситуаций MQ
@@ -588,6 +592,7 @@ namespace obveza.IbmMqTransport
             catch (MQException e)
             {
                 // сбрасываем признак установки соединения
+                close(false);
                 QueueManager = null;
 
                 // оработка исключительных ситуаций MQ

@@ -114,7 +114,9 @@ namespace beltatra.Tests
 			Assert.True(reader.Read(listed[0], new GetMessageDataResult()));
 			Assert.Equal(new byte[] { 7 }, listed[0].Data);
 			Assert.True(reader.Delete(listed[0]));
+			var manager = (IBM.WMQ.MQQueueManager)OperTests.Get(OperTests.Get(reader, "Connection"), "QueueManager");
 			Assert.False(reader.Delete(listed[0]));
+			Assert.False(manager.IsConnected);
 			var first = reader.ReadFirst(new GetMessageDataResult());
 			Assert.Equal(new byte[] { 8, 9 }, first.Data);
 			Assert.True(reader.Delete(first));
