@@ -405,8 +405,8 @@ namespace obveza.Transport
         private string defineAuthentificationType(HttpWebResponse response, Uri uri)
         {
             // Falls back to Proxy-Authenticate when WWW-Authenticate is missing or empty. The
-            // scheme is the first space-delimited token, for example "Negotiate" from "Negotiate
-            // abc=".
+            // scheme is the first token delimited by a space or comma, for example "Negotiate"
+            // from "Negotiate abc=" or from "Negotiate,NTLM".
             string authenticationHeader = response.GetResponseHeader("WWW-Authenticate");
             if ((authenticationHeader == null) || (authenticationHeader.Length == 0))
             {
@@ -417,7 +417,7 @@ namespace obveza.Transport
                 throw new NetworkAuthentificationException(String.Format(Properties.Resources.trnsAuthFailedException, uri));
             }
 
-            int schemeEnd = authenticationHeader.IndexOf(' ');
+            int schemeEnd = authenticationHeader.IndexOfAny(new[] { ' ', ',' });
             return schemeEnd >= 0 ? authenticationHeader.Substring(0, schemeEnd) : authenticationHeader;
         }
 

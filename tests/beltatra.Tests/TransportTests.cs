@@ -168,6 +168,39 @@ namespace beltatra.Tests
 		}
 
 		[Fact]
+		public void HttpLoginAnswersTheFirstOfSeveralOfferedSchemes()
+		{
+			int port = FreePort();
+			using (var listener = new HttpListener())
+			{
+				listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+				listener.Start();
+				ThreadPool.QueueUserWorkItem(_ =>
+				{
+					try
+					{
+						for (;;)
+						{
+							var context = listener.GetContext();
+							if (context.Request.Headers["Authorization"] != "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("u:")))
+							{
+								context.Response.StatusCode = 401;
+								context.Response.AppendHeader("WWW-Authenticate", "Basic");
+								context.Response.AppendHeader("WWW-Authenticate", "NTLM");
+							}
+							context.Response.Close();
+						}
+					}
+					catch (Exception)
+					{
+						// the listener has stopped
+					}
+				});
+				NetAuth.Authenticate(new PlainNetConfig { AuthProtocol = AuthProtocol.HTTP, NetURL = $"http://127.0.0.1:{port}/login", AuthTimeout = 10, DecryptedNetworkUser = "u" });
+			}
+		}
+
+		[Fact]
 		public void TelnetLoginSucceedsOrReportsTheError()
 		{
 			using (var host = new LoginHost.LoginHost(0, "u", "p"))
