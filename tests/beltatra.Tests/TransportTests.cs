@@ -75,6 +75,15 @@ namespace beltatra.Tests
 				Assert.False(result.DataRead);
 				receiver.Close();
 
+				var writer = new AmqpWriter(new Uri($"amqp://{authority}/in"), user, pwd, new Amqp.ConnectionFactory());
+				writer.WriteAsync(new OutcomingMessage { Filename = "b.xml", Data = new byte[] { 4 } }).Wait();
+				writer.Close();
+				receiver = AmqpFactory.CreateMessageReceiver(authority, "in", false, false, user, pwd);
+				for (int i = 0; i < 10 && result?.DataRead != true; i++)
+					item = receiver.GetNextItem(out result);
+				Assert.Equal("b.xml", item.Filename);
+				receiver.Close();
+
 				var alert = new TextAlert();
 				AmqpFactory.CheckConnection(authority, false, "guest", "secret", alert, CancellationToken.None).Wait();
 				Assert.Contains("is available", alert.Text.ToString());

@@ -54,9 +54,11 @@ namespace obveza.Transport.Amqp
             try
             {
                 await InitAsync();
-                // The asynchronous path sends the body only, without the file-name property.
                 using (var message = new Message() {BodySection = new Data() {Binary = item.Data}})
                 {
+                    // The file name travels as an application property, as in Write.
+                    message.ApplicationProperties = new ApplicationProperties();
+                    ((DescribedMap)message.ApplicationProperties).Map.Add(AMQP_FILENAME_PROPERTY_NAME, item.Filename);
                     await _sender.SendAsync(message);
                 }
 
