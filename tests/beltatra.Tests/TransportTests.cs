@@ -2,7 +2,10 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using netDumbster.smtp;
@@ -72,6 +75,15 @@ namespace beltatra.Tests
 				Assert.False(result.DataRead);
 				receiver.Close();
 
+				var writer = new AmqpWriter(new Uri($"amqp://{authority}/in"), user, pwd, new Amqp.ConnectionFactory());
+				writer.WriteAsync(new OutcomingMessage { Filename = "b.xml", Data = new byte[] { 4 } }).Wait();
+				writer.Close();
+				receiver = AmqpFactory.CreateMessageReceiver(authority, "in", false, false, user, pwd);
+				for (int i = 0; i < 10 && result?.DataRead != true; i++)
+					item = receiver.GetNextItem(out result);
+				Assert.Equal("b.xml", item.Filename);
+				receiver.Close();
+
 				var alert = new TextAlert();
 				AmqpFactory.CheckConnection(authority, false, "guest", "secret", alert, CancellationToken.None).Wait();
 				Assert.Contains("is available", alert.Text.ToString());
@@ -79,6 +91,18 @@ namespace beltatra.Tests
 			var refused = new TextAlert();
 			AmqpFactory.CheckConnection("127.0.0.1:" + FreePort(), false, "guest", "secret", refused, CancellationToken.None).Wait();
 			Assert.Contains("unavailable", refused.Text.ToString());
+		}
+
+		[Fact]
+		public void AmqpTlsRefusesATrustedCertificateWithReportedErrors()
+		{
+			var store = new X509Store(StoreName.Root, StoreLocation.LocalMachine);
+			store.Open(OpenFlags.ReadOnly);
+			var trusted = store.Certificates.Cast<X509Certificate2>().First(c => c.Verify());
+			var factory = (Amqp.ConnectionFactory)typeof(AmqpFactory).GetMethod("GetFactory", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { true });
+			var check = factory.SSL.RemoteCertificateValidationCallback;
+			Assert.True(check(null, trusted, null, SslPolicyErrors.None));
+			Assert.False(check(null, trusted, null, SslPolicyErrors.RemoteCertificateNameMismatch));
 		}
 
 		[Fact]
@@ -99,7 +123,9 @@ namespace beltatra.Tests
 			Assert.True(reader.Read(listed[0], new GetMessageDataResult()));
 			Assert.Equal(new byte[] { 7 }, listed[0].Data);
 			Assert.True(reader.Delete(listed[0]));
+			var manager = (IBM.WMQ.MQQueueManager)OperTests.Get(OperTests.Get(reader, "Connection"), "QueueManager");
 			Assert.False(reader.Delete(listed[0]));
+			Assert.False(manager.IsConnected);
 			var first = reader.ReadFirst(new GetMessageDataResult());
 			Assert.Equal(new byte[] { 8, 9 }, first.Data);
 			Assert.True(reader.Delete(first));
@@ -147,6 +173,39 @@ namespace beltatra.Tests
 
 				var web = new PlainNetConfig { AuthProtocol = AuthProtocol.HTTP, NetURL = "http://127.0.0.1:" + port + "/login", AuthTimeout = 10, DecryptedNetworkUser = "u" };
 				NetAuth.Authenticate(web);
+			}
+		}
+
+		[Fact]
+		public void HttpLoginAnswersTheFirstOfSeveralOfferedSchemes()
+		{
+			int port = FreePort();
+			using (var listener = new HttpListener())
+			{
+				listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+				listener.Start();
+				ThreadPool.QueueUserWorkItem(_ =>
+				{
+					try
+					{
+						for (;;)
+						{
+							var context = listener.GetContext();
+							if (context.Request.Headers["Authorization"] != "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("u:")))
+							{
+								context.Response.StatusCode = 401;
+								context.Response.AppendHeader("WWW-Authenticate", "Basic");
+								context.Response.AppendHeader("WWW-Authenticate", "NTLM");
+							}
+							context.Response.Close();
+						}
+					}
+					catch (Exception)
+					{
+						// the listener has stopped
+					}
+				});
+				NetAuth.Authenticate(new PlainNetConfig { AuthProtocol = AuthProtocol.HTTP, NetURL = $"http://127.0.0.1:{port}/login", AuthTimeout = 10, DecryptedNetworkUser = "u" });
 			}
 		}
 
