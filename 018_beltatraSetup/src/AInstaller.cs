@@ -240,7 +240,7 @@ namespace _beltatraSetup
 		{
 			ProcessStartInfo startInfo = new ProcessStartInfo(path, args);
 			startInfo.WindowStyle = ProcessWindowStyle.Hidden;
-			Process proc = Process.Start(startInfo);
+			using Process proc = Process.Start(startInfo);
 
 			if (proc == null)
 				return -1;

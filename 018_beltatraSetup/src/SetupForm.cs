@@ -144,8 +144,8 @@ namespace _beltatraSetup
 				string text = (num >= 0) ? groupname.Substring(num + 1) : groupname;
 				using (GroupPrincipal qbeMachine = new GroupPrincipal(ctx))
                 {
-					PrincipalSearcher principalSearcher = new PrincipalSearcher(qbeMachine);
-					PrincipalSearchResult<Principal> principalSearchResult = principalSearcher.FindAll();
+					using PrincipalSearcher principalSearcher = new PrincipalSearcher(qbeMachine);
+					using PrincipalSearchResult<Principal> principalSearchResult = principalSearcher.FindAll();
 					foreach (Principal principal in principalSearchResult)
 					{
 						// The match is case-insensitive over all local groups. An existing group
@@ -306,9 +306,9 @@ namespace _beltatraSetup
 			// A Deny rule inherits to files only and does not reach subfolders. An Allow rule
 			// inherits to both files and subfolders.
 			InheritanceFlags inheritanceFlags = ((AccessControlType.Deny == act) ? InheritanceFlags.ObjectInherit : InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit);
-			// InheritOnly keeps each rule off the folder itself. It applies only to what the
-			// folder contains, so the folder's own ACL is never changed.
-			PropagationFlags propagationFlags = PropagationFlags.InheritOnly;
+			// No propagation flag: each rule applies to the folder itself as well as to what it
+			// contains.
+			PropagationFlags propagationFlags = PropagationFlags.None;
 			FileSystemAccessRule fileSystemAccessRule = new FileSystemAccessRule(usname, right, inheritanceFlags, propagationFlags, act);
 			accessControl.AddAccessRule(fileSystemAccessRule);
 			directoryInfo.SetAccessControl(accessControl);
@@ -322,7 +322,7 @@ namespace _beltatraSetup
 				throw new ArgumentException(Properties.Resources.beltatraBadExecutableFileName);
 			}
 			ProcessStartInfo startInfo = new ProcessStartInfo(path, args);
-			Process process = Process.Start(startInfo);
+			using Process process = Process.Start(startInfo);
 			// The wait is skipped when the timeout is below -1 or when Process.Start returned no
 			// process.
 			if (process != null && timeout >= -1 && !process.WaitForExit(timeout))

@@ -29,7 +29,7 @@ namespace _beltatraSetup
 
         protected override void setState(String message, bool state)
         {
-            InstallationDialog.SetState(message, true);
+            InstallationDialog.SetState(message, state);
         }
     }
 }

@@ -52,7 +52,7 @@ namespace System.DirectoryServices.AccountManagement
 		}
 	}
 
-	public class PrincipalSearcher
+	public class PrincipalSearcher : IDisposable
 	{
 		private readonly Principal _queryFilter;
 
@@ -68,9 +68,13 @@ namespace System.DirectoryServices.AccountManagement
 			return new PrincipalSearchResult<Principal>(File.ReadAllLines("/etc/group")
 				.Select(l => (Principal)new GroupPrincipal(null) { Name = l.Split(':')[0] }).ToList());
 		}
+
+		public void Dispose()
+		{
+		}
 	}
 
-	public class PrincipalSearchResult<T> : IEnumerable<T>
+	public class PrincipalSearchResult<T> : IEnumerable<T>, IDisposable
 	{
 		private readonly List<T> _items;
 
@@ -81,5 +85,9 @@ namespace System.DirectoryServices.AccountManagement
 
 		public IEnumerator<T> GetEnumerator() => _items.GetEnumerator();
 		IEnumerator IEnumerable.GetEnumerator() => _items.GetEnumerator();
+
+		public void Dispose()
+		{
+		}
 	}
 }
