@@ -140,6 +140,7 @@ namespace beltatra.Common.Tools
             xrsSettings.ValidationEventHandler += ValidationEventHandle;
             // With no resolver, external DTDs and entities are not fetched.
             xr.XmlResolver = null;
+            xr.DtdProcessing = DtdProcessing.Prohibit;
             xr.EntityHandling = EntityHandling.ExpandEntities;
             XmlReader xrValidator = XmlReader.Create(xr, xrsSettings);
 

@@ -118,6 +118,7 @@ namespace beltatra.Common.Tools
             xrsSettings.ValidationFlags = strong ? XmlSchemaValidationFlags.ReportValidationWarnings : XmlSchemaValidationFlags.None;
             xrsSettings.ValidationEventHandler += new ValidationEventHandler(ValidationEventHandle);
             xr.XmlResolver = null;
+            xr.DtdProcessing = DtdProcessing.Prohibit;
             xr.EntityHandling = EntityHandling.ExpandEntities;
             XmlReader xrValidator = XmlReader.Create(xr, xrsSettings);
 
