@@ -192,6 +192,7 @@ namespace beltatra.Common.Tools
 												  xrValidator.Value));
 							}
 						}
+						xrValidator.MoveToElement();
                     }
 
                     // Each element's namespace must be in the set; elements with no namespace pass

@@ -48,6 +48,17 @@ namespace beltatra.Tests
 		}
 
 		[Fact]
+		public void StrictCheckRefusesAnElementOfANamespaceWithoutSchema()
+		{
+			// The header entries of the envelope are not checked by its schema; the strict check still sees their namespace.
+			Init();
+			var doc = new MemoryStream(Encoding.UTF8.GetBytes("<?xml version=\"1.0\"?><Envelope xmlns=\"http://www.w3.org/2003/05/soap-envelope\">"
+				+ "<Header><Note xmlns=\"urn:no-schema\">x</Note></Header><Body/></Envelope>"));
+			var e = Assert.Throws<ObvezaApplicationException>(() => BeltatraVal.validateStream(doc, true));
+			Assert.Contains("urn:no-schema", e.Message);
+		}
+
+		[Fact]
 		public void IsoAndTslcPayloadsAreCheckedAgainstTheirSchemas()
 		{
 			Init();
