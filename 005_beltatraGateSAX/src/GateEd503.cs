@@ -322,7 +322,7 @@ namespace beltatra.Gate.SAX
 			{
 				// The table is null until start has run.
 				if (_ed503Table == null) return;
-				foreach (string strKey in _ed503Table.Keys)
+				foreach (string strKey in new ArrayList(_ed503Table.Keys))
 				{
 					HTElement htElement = _ed503Table[strKey];
 					//В случае пустоты возвращает null
@@ -336,10 +336,11 @@ namespace beltatra.Gate.SAX
 						};
 
 						_ed503Queue.Enqueue(queueItem);
+						_ed503Table.Remove(strKey);
 					}
 				}
-				// The table is cleared after the loop, because changing a Hashtable while
-				// enumerating it throws.
+				// The keys are copied, so each queued container leaves the table at once; after a
+				// failure only those not yet queued stay for the next flush.
 				_ed503Table.Clear();
 			}
 			catch (Exception er)

@@ -301,9 +301,9 @@ namespace beltatra.Gate.SAX
 					return;
 				}
 				ICollection keyCol = _ed514Table.Keys;
-				// Keys are enumerated directly; Clear runs only after the loop, because changing
-				// the table inside it would break the enumeration.
-				foreach (string s in keyCol)
+				// A copy of the keys is enumerated, so each queued entry can leave the table at once;
+				// after a failure only the entries not yet queued stay for the next flush.
+				foreach (string s in new ArrayList(keyCol))
 				{
 					var tmp = _ed514Table[s];
 					if (tmp != null)
@@ -314,6 +314,7 @@ namespace beltatra.Gate.SAX
 							ProcessedMessage = clientProcessedMessage,
 						};
 						_ed514Queue.Enqueue(item);
+						_ed514Table.Remove(s);
 					}
 				}
 				_ed514Table.Clear();
