@@ -2092,12 +2092,12 @@ namespace beltatra.Common.Tools
         /// <summary>
         /// Splits the line into a title column of half the width plus 3 and a value column of half
         /// the width minus 3. With 76 that is 41 and 35, joined by one space, for a total of 77.
-        /// Extra arguments are formatted into the value, so a value holding braces throws
-        /// FormatException even when no arguments are passed.
+        /// Extra arguments are formatted into the value; without them the value is written as it
+        /// is, braces included.
         /// </summary>
         private static void WriteNameValue(StreamWriter sw, int nCharsInLine, string strTitle, string strValue, params object[] args)
         {
-            string str = string.Format(strValue,args);
+            string str = args.Length == 0 ? strValue : string.Format(strValue,args);
             int strLenMid = nCharsInLine / 2;
             string[] titlelines = GenerateReportsHelper.StrSplitWords(strTitle, strLenMid + 3);
             string[] vallines = GenerateReportsHelper.StrSplitWords(str, strLenMid - 3);

@@ -52,6 +52,13 @@ namespace beltatra.Tests
 		}
 
 		[Fact]
+		public void FreeTextWithBracesIsPrintedAsItIs()
+		{
+			string[] lines = Report(Xml(new ED819 { EDNo = "4", EDDate = "2024-03-05", EDAuthor = "4525000000", FreeText = "Limits {rule 2}" }));
+			Assert.Contains("Text".PadRight(42) + "Limits {rule 2}", lines);
+		}
+
+		[Fact]
 		public void ContainerReportGivesSummaryAndOneFragmentPerPayload()
 		{
 			var ed = new ED513 { EDNo = "3", EDDate = "2024-01-15", EDAuthor = "4525000000", ActualReceiver = "4525000001", ISOContainerQuantity = "1" };
