@@ -45,8 +45,8 @@ namespace beltatra.Common.Tools
         }
 
         /// <summary>
-        /// On success ErrorCode is E_SUCCESS from setDir, but findChangesWhileStarting may have set
-        /// E_EXTERNAL first and that is then overwritten.
+        /// ErrorCode is E_SUCCESS before the first scan; findChangesWhileStarting sets E_EXTERNAL
+        /// when that scan fails, and Start then reports it.
         /// </summary>
         private int setDir(string dir)
         {
@@ -54,13 +54,13 @@ namespace beltatra.Common.Tools
             if (Directory.Exists(dir))
             {
                 _dir = dir;
+                ErrorCode = E_SUCCESS;
                 lock (_startingLock)
                 {
                     // The first scan reports every file already in the folder, since PreviousFiles
                     // is still empty.
                     findChangesWhileStarting();
                 }
-                ErrorCode = E_SUCCESS;
             }
             else
             {

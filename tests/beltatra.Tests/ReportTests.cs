@@ -131,6 +131,16 @@ namespace beltatra.Tests
 		}
 
 		[Fact]
+		public void StartReportsAFailedFirstScan()
+		{
+			string dir = NewDir();
+			File.WriteAllText(Path.Combine(dir, "a.xml"), "1");
+			var registrator = new FileRegistrator(name => throw new IOException("no room"));
+			Assert.Equal(AFileRegistrator.E_EXTERNAL, registrator.Start(dir));
+			Assert.Equal("External error: no room", registrator.ErrorText);
+		}
+
+		[Fact]
 		public void IntervalQueueMarksTheLastFileOfAPass()
 		{
 			string dir = NewDir();
