@@ -69,7 +69,7 @@ namespace beltatra.Common.Tools
             _watchingTask = new Task(watchingFilesTask);
             _watchingTask.Start();
 
-            _performingTask = new Task(performingQueueTask);
+            _performingTask = new Task(performingQueueTask, TaskCreationOptions.LongRunning);
             _performingTask.Start();
 
             return E_SUCCESS;
@@ -101,7 +101,8 @@ namespace beltatra.Common.Tools
         }
         private void performingQueueTask()
         {
-            // Also names the log thread, since the task runs on a pool thread.
+            // Also names the log thread; the task has a thread of its own (LongRunning), since a
+            // pool thread keeps the name an earlier queue gave it and refuses a second one.
             Thread.CurrentThread.Name = _ownerName;
 
             while (!_cancellationSource.IsCancellationRequested)
