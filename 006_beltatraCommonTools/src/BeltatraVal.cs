@@ -93,7 +93,7 @@ namespace beltatra.Common.Tools
 
             string sVal = string.Format("{0}#{1}#{2}#?#{3}\r\n",
                               //0=fatal-error; 1=error; 2=warning
-                              args.Severity == XmlSeverityType.Error ? 1 : 0,
+                              args.Severity == XmlSeverityType.Error ? 1 : 2,
                               //line number
                               xr.LineNumber,
                               //line position
@@ -114,7 +114,7 @@ namespace beltatra.Common.Tools
             xrsSettings.Schemas = xss;
             xrsSettings.ValidationType = ValidationType.Schema;
             // Strict mode also raises schema warnings. Without a stream each one throws, and with
-            // a stream each one is logged with severity 0.
+            // a stream each one is logged with severity 2.
             xrsSettings.ValidationFlags = strong ? XmlSchemaValidationFlags.ReportValidationWarnings : XmlSchemaValidationFlags.None;
             xrsSettings.ValidationEventHandler += new ValidationEventHandler(ValidationEventHandle);
             xr.XmlResolver = null;
