@@ -71,25 +71,30 @@ namespace beltatra.Common.Tools
             {
                 string filename = Path.Combine(directory, arrXsdName);
                 var xr = new XmlTextReader(filename);
-                while (xr.Read())
+                try
                 {
-                    if (xr.NodeType != XmlNodeType.Element)
-                        continue;
-                    if (xr.LocalName != "schema")
-                        continue;
-                    string url = xr.GetAttribute("targetNamespace");
-                    if ((url == null) || (url.Length <= 0))
+                    while (xr.Read())
+                    {
+                        if (xr.NodeType != XmlNodeType.Element)
+                            continue;
+                        if (xr.LocalName != "schema")
+                            continue;
+                        string url = xr.GetAttribute("targetNamespace");
+                        if ((url == null) || (url.Length <= 0))
+                            break;
+                        // Adding the same namespace from two files puts both into the set; conflicting
+                        // definitions surface when the set is compiled.
+                        _xmlSchemaSet.Add(url, filename);
+                        ObvezaLog.PrintFileName(LogMsgTypes.DLV2, Resource.beltatraCommLogSchemasLoadingCaption,
+                                             arrXsdName, Resource.beltatraCommLogSchemaFileLoaded, url);
                         break;
-                    // Adding the same namespace from two files puts both into the set; conflicting
-                    // definitions surface when the set is compiled.
-                    _xmlSchemaSet.Add(url, filename);
-                    ObvezaLog.PrintFileName(LogMsgTypes.DLV2, Resource.beltatraCommLogSchemasLoadingCaption,
-                                         arrXsdName, Resource.beltatraCommLogSchemaFileLoaded, url);
-                    break;
+                    }
                 }
-                // Close is not reached when Read or Add throws, so the reader stays open in that
-                // case.
-                xr.Close();
+                finally
+                {
+                    // Closed also when Read or Add throws, so the schema file is not left open.
+                    xr.Close();
+                }
             }
         }
 

@@ -47,21 +47,28 @@ namespace beltatra.Common.Tools
             {
                 string filename = Path.Combine(directory, arrXsdName);
                 var xr = new XmlTextReader(filename);
-                while (xr.Read())
+                try
                 {
-                    if (xr.NodeType != XmlNodeType.Element)
-                        continue;
-                    if (xr.LocalName != "schema")
-                        continue;
-                    string url = xr.GetAttribute("targetNamespace");
-                    if ((url == null) || (url.Length <= 0))
+                    while (xr.Read())
+                    {
+                        if (xr.NodeType != XmlNodeType.Element)
+                            continue;
+                        if (xr.LocalName != "schema")
+                            continue;
+                        string url = xr.GetAttribute("targetNamespace");
+                        if ((url == null) || (url.Length <= 0))
+                            break;
+                        xss.Add(url, filename);
+                        ObvezaLog.PrintFileName(LogMsgTypes.DLV2, Resource.beltatraCommLogSchemasLoadingCaption,
+                                             arrXsdName, Resource.beltatraCommLogSchemaFileLoaded, url);
                         break;
-                    xss.Add(url, filename);
-                    ObvezaLog.PrintFileName(LogMsgTypes.DLV2, Resource.beltatraCommLogSchemasLoadingCaption,
-                                         arrXsdName, Resource.beltatraCommLogSchemaFileLoaded, url);
-                    break;
+                    }
                 }
-                xr.Close();
+                finally
+                {
+                    // Closed also when Read or Add throws, so the schema file is not left open.
+                    xr.Close();
+                }
             }
         }
         /// <summary>
