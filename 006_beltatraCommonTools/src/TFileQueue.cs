@@ -67,15 +67,15 @@ namespace beltatra.Common.Tools
 
         public override void Done()
         {
-            // The watcher is disposed before the task is cancelled; the task may still be inside
-            // checkFiles when this runs.
-            _filesRegistrator.Dispose();
-
             using (_cancellationSource)
             {
                 _cancellationSource.Cancel();
                 _performingTask?.Wait();
             }
+
+            // The watcher is disposed once the task has stopped, so checkFiles never meets a
+            // disposed or null watcher.
+            _filesRegistrator.Dispose();
         }
 
         private void delegateCall()

@@ -75,15 +75,15 @@ namespace beltatra.Gate.MessageRegistrar
 
         public override void Done()
         {
-            // Watcher is disposed before cancelling, so checkFiles on the worker may still run
-            // against a disposed or null watcher during shutdown.
-            _filesSystemRegistrar.Dispose();
             using (_cancellationSource)
             {
                 _cancellationSource?.Cancel();
                 // Blocks until the worker loop exits, despite the Dispose note about not waiting.
                 _performingTask?.Wait();
             }
+            // The watcher is disposed once the worker has stopped, so checkFiles never meets a
+            // disposed or null watcher.
+            _filesSystemRegistrar.Dispose();
         }
 
 
