@@ -46,29 +46,22 @@ namespace beltatra.Common.Tools
             foreach (string arrXsdName in arrXsdNames)
             {
                 string filename = Path.Combine(directory, arrXsdName);
-                var xr = new XmlTextReader(filename);
-                try
+                using var xr = new XmlTextReader(filename);
+                while (xr.Read())
                 {
-                    while (xr.Read())
-                    {
-                        if (xr.NodeType != XmlNodeType.Element)
-                            continue;
-                        if (xr.LocalName != "schema")
-                            continue;
-                        string url = xr.GetAttribute("targetNamespace");
-                        if ((url == null) || (url.Length <= 0))
-                            break;
-                        xss.Add(url, filename);
-                        ObvezaLog.PrintFileName(LogMsgTypes.DLV2, Resource.beltatraCommLogSchemasLoadingCaption,
-                                             arrXsdName, Resource.beltatraCommLogSchemaFileLoaded, url);
+                    if (xr.NodeType != XmlNodeType.Element)
+                        continue;
+                    if (xr.LocalName != "schema")
+                        continue;
+                    string url = xr.GetAttribute("targetNamespace");
+                    if ((url == null) || (url.Length <= 0))
                         break;
-                    }
+                    xss.Add(url, filename);
+                    ObvezaLog.PrintFileName(LogMsgTypes.DLV2, Resource.beltatraCommLogSchemasLoadingCaption,
+                                         arrXsdName, Resource.beltatraCommLogSchemaFileLoaded, url);
+                    break;
                 }
-                finally
-                {
-                    // Closed also when Read or Add throws, so the schema file is not left open.
-                    xr.Close();
-                }
+                xr.Close();
             }
         }
         /// <summary>
