@@ -70,7 +70,7 @@ namespace beltatra.Common.Tools
             foreach (string arrXsdName in arrXsdNames)
             {
                 string filename = Path.Combine(directory, arrXsdName);
-                var xr = new XmlTextReader(filename);
+                using var xr = new XmlTextReader(filename);
                 while (xr.Read())
                 {
                     if (xr.NodeType != XmlNodeType.Element)
@@ -87,8 +87,7 @@ namespace beltatra.Common.Tools
                                          arrXsdName, Resource.beltatraCommLogSchemaFileLoaded, url);
                     break;
                 }
-                // Close is not reached when Read or Add throws, so the reader stays open in that
-                // case.
+                // The using declaration closes the reader also when Read or Add throws.
                 xr.Close();
             }
         }
@@ -140,6 +139,7 @@ namespace beltatra.Common.Tools
             xrsSettings.ValidationEventHandler += ValidationEventHandle;
             // With no resolver, external DTDs and entities are not fetched.
             xr.XmlResolver = null;
+            xr.DtdProcessing = DtdProcessing.Prohibit;
             xr.EntityHandling = EntityHandling.ExpandEntities;
             XmlReader xrValidator = XmlReader.Create(xr, xrsSettings);
 

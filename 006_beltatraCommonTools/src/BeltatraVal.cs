@@ -46,7 +46,7 @@ namespace beltatra.Common.Tools
             foreach (string arrXsdName in arrXsdNames)
             {
                 string filename = Path.Combine(directory, arrXsdName);
-                var xr = new XmlTextReader(filename);
+                using var xr = new XmlTextReader(filename);
                 while (xr.Read())
                 {
                     if (xr.NodeType != XmlNodeType.Element)
@@ -93,7 +93,7 @@ namespace beltatra.Common.Tools
 
             string sVal = string.Format("{0}#{1}#{2}#?#{3}\r\n",
                               //0=fatal-error; 1=error; 2=warning
-                              args.Severity == XmlSeverityType.Error ? 1 : 0,
+                              args.Severity == XmlSeverityType.Error ? 1 : 2,
                               //line number
                               xr.LineNumber,
                               //line position
@@ -114,10 +114,11 @@ namespace beltatra.Common.Tools
             xrsSettings.Schemas = xss;
             xrsSettings.ValidationType = ValidationType.Schema;
             // Strict mode also raises schema warnings. Without a stream each one throws, and with
-            // a stream each one is logged with severity 0.
+            // a stream each one is logged with severity 2.
             xrsSettings.ValidationFlags = strong ? XmlSchemaValidationFlags.ReportValidationWarnings : XmlSchemaValidationFlags.None;
             xrsSettings.ValidationEventHandler += new ValidationEventHandler(ValidationEventHandle);
             xr.XmlResolver = null;
+            xr.DtdProcessing = DtdProcessing.Prohibit;
             xr.EntityHandling = EntityHandling.ExpandEntities;
             XmlReader xrValidator = XmlReader.Create(xr, xrsSettings);
 
@@ -191,6 +192,7 @@ namespace beltatra.Common.Tools
 												  xrValidator.Value));
 							}
 						}
+						xrValidator.MoveToElement();
                     }
 
                     // Each element's namespace must be in the set; elements with no namespace pass

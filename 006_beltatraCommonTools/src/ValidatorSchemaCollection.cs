@@ -72,7 +72,7 @@ namespace beltatra.Common.Tools
             foreach (string arrXsdName in arrXsdNames)
             {
                 string filename = Path.Combine(directory, arrXsdName);
-                var xr = new XmlTextReader(filename);
+                using var xr = new XmlTextReader(filename);
                 while (xr.Read())
                 {
                     if (xr.NodeType != XmlNodeType.Element)

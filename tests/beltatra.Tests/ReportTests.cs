@@ -52,6 +52,13 @@ namespace beltatra.Tests
 		}
 
 		[Fact]
+		public void FreeTextWithBracesIsPrintedAsItIs()
+		{
+			string[] lines = Report(Xml(new ED819 { EDNo = "4", EDDate = "2024-03-05", EDAuthor = "4525000000", FreeText = "Limits {rule 2}" }));
+			Assert.Contains("Text".PadRight(42) + "Limits {rule 2}", lines);
+		}
+
+		[Fact]
 		public void ContainerReportGivesSummaryAndOneFragmentPerPayload()
 		{
 			var ed = new ED513 { EDNo = "3", EDDate = "2024-01-15", EDAuthor = "4525000000", ActualReceiver = "4525000001", ISOContainerQuantity = "1" };
@@ -121,6 +128,16 @@ namespace beltatra.Tests
 			queue.Done();
 			Assert.Equal(files, seen);
 			Assert.Empty(Directory.GetFiles(dir));
+		}
+
+		[Fact]
+		public void StartReportsAFailedFirstScan()
+		{
+			string dir = NewDir();
+			File.WriteAllText(Path.Combine(dir, "a.xml"), "1");
+			var registrator = new FileRegistrator(name => throw new IOException("no room"));
+			Assert.Equal(AFileRegistrator.E_EXTERNAL, registrator.Start(dir));
+			Assert.Equal("External error: no room", registrator.ErrorText);
 		}
 
 		[Fact]
