@@ -56,6 +56,12 @@ namespace beltatra.Common.UI {
         }
 
         public static void SetOwner(Form ownerForm) {
+            // The previous owner's handlers go, and its active state stays only for the same form.
+            if (_ownerForm != null && _toolTip != null) {
+                _ownerForm.Activated -= _toolTip.OwnerForm_Activated;
+                _ownerForm.Deactivate -= _toolTip.OwnerForm_Deactivate;
+                _toolTip.IsOwnerActive &= ownerForm == _ownerForm;
+            }
             _ownerForm = ownerForm;
 
             if (_ownerForm == null) {
@@ -68,8 +74,7 @@ namespace beltatra.Common.UI {
                 _toolTip = new WinToolTip(ownerForm?.CreateGraphics());
             }
 
-            // Each call adds the handlers again, so calling SetOwner twice on the same form
-            // subscribes twice.
+            // The handlers removed above are added again, so the same form is subscribed once.
             _ownerForm.Activated += _toolTip.OwnerForm_Activated;
             _ownerForm.Deactivate += _toolTip.OwnerForm_Deactivate;
         }
@@ -89,7 +94,7 @@ namespace beltatra.Common.UI {
         }
 
         public static void MoveTip(Point targetLocation) {
-            _toolTip.MoveInternal(targetLocation);
+            _toolTip?.MoveInternal(targetLocation);
         }
 
         private Graphics ToolTipGraphics { get; }

@@ -1,10 +1,12 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using beltatra.Cfg.Helpers;
 using beltatra.Common.UI;
+using beltatra.Common.UI.ExtendedControls;
 using beltatra.Common.UI.StgCtrl;
 using beltatra.Stg;
 using beltatra.Stg.File;
@@ -114,6 +116,20 @@ namespace beltatra.Tests
 			timer.Stop();
 			Assert.Equal(1, boxes);
 			BeltatraStg.Done(null);
+		}
+
+		[Fact]
+		public void ToolTipSurvivesItsOwnerBeingCleared()
+		{
+			Type tip = typeof(MsgBox).Assembly.GetType("beltatra.Common.UI.WinToolTip");
+			using (var owner = new Form())
+			{
+				tip.GetMethod("SetOwner").Invoke(null, new object[] { owner });
+				// Xvfb has no window manager to activate the owner, so its Activated is raised here.
+				typeof(Form).GetMethod("OnActivated", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(owner, new object[] { EventArgs.Empty });
+				tip.GetMethod("SetOwner").Invoke(null, new object[] { null });
+				tip.GetMethod("HideTip").Invoke(null, new object[0]);
+			}
 		}
 	}
 }
