@@ -41,12 +41,16 @@ namespace beltatra.Common.UI
         /// <summary>
         /// An OK-only dialog puts its single button in the cancel slot, so focus goes there.
         /// Button2 also maps to the cancel slot. Any other value focuses the accept button.
+        /// Yes/No/Cancel counts from the Yes button at the left: Yes, No (accept slot), Cancel.
         /// </summary>
         void SetDefaultButton(MessageBoxDefaultButton defaultButtonNumber)
         {
             GradientButton gb = btnOk;
             if (_buttons == MessageBoxButtons.OK || 
                 defaultButtonNumber == MessageBoxDefaultButton.Button2) gb = btnCancel;
+            if (_buttons == MessageBoxButtons.YesNoCancel)
+                gb = defaultButtonNumber == MessageBoxDefaultButton.Button1 ? yesButton :
+                     defaultButtonNumber == MessageBoxDefaultButton.Button2 ? btnOk : btnCancel;
 
             gb.Focus();
             ActiveControl = gb;
@@ -214,8 +218,8 @@ namespace beltatra.Common.UI
                                      MessageBoxButtons buttons, MessageBoxIcon icon, 
                                      MessageBoxDefaultButton defaultButton)
         {
-            var msgBox = new MsgBox(text, caption, buttons, icon, defaultButton);
-            return msgBox.ShowDialog(owner);
+            using (var msgBox = new MsgBox(text, caption, buttons, icon, defaultButton))
+                return msgBox.ShowDialog(owner);
         }
 
         /// <summary>

@@ -119,6 +119,18 @@ namespace beltatra.Tests
 		}
 
 		[Fact]
+		public void YesNoCancelBoxFocusesTheChosenDefaultButton()
+		{
+			var timer = new Timer { Interval = 200 };
+			timer.Tick += (s, e) => Application.OpenForms.OfType<MsgBox>().ToList().ForEach(f => ((Button)f.ActiveControl).PerformClick());
+			timer.Start();
+			var answers = new[] { MessageBoxDefaultButton.Button1, MessageBoxDefaultButton.Button2, MessageBoxDefaultButton.Button3 }
+				.Select(b => MsgBox.Show("text", "caption", MessageBoxButtons.YesNoCancel, MessageBoxIcon.None, b)).ToArray();
+			timer.Stop();
+			Assert.Equal(new[] { DialogResult.Yes, DialogResult.No, DialogResult.Cancel }, answers);
+		}
+
+		[Fact]
 		public void ToolTipSurvivesItsOwnerBeingCleared()
 		{
 			Type tip = typeof(MsgBox).Assembly.GetType("beltatra.Common.UI.WinToolTip");
