@@ -116,7 +116,10 @@ namespace beltatra.Common.UI.ExtendedControls {
         protected override void OnPaint(PaintEventArgs e) {
             CreateObjects();
 
-            e.Graphics.DrawRectangle(new Pen(SystemColors.ControlDark), new Rectangle(
+            if (brBack != null) {
+                e.Graphics.FillRectangle(brBack, ClientRectangle);
+            }
+            e.Graphics.DrawRectangle(SystemPens.ControlDark, new Rectangle(
                 ClientRectangle.X, ClientRectangle.Y,
                 ClientRectangle.Width - 1, ClientRectangle.Height - 1));
 
@@ -261,6 +264,18 @@ namespace beltatra.Common.UI.ExtendedControls {
             }
             Invalidate();
             base.OnResize(eventargs);
+        }
+
+        /// <summary>
+        /// (internal)
+        /// </summary>
+        /// <param name="disposing"></param>
+        protected override void Dispose(bool disposing) {
+            if (disposing && brBack != null) {
+                brBack.Dispose();
+                brBack = null;
+            }
+            base.Dispose(disposing);
         }
 
         /// <summary>

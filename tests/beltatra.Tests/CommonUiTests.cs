@@ -131,6 +131,20 @@ namespace beltatra.Tests
 		}
 
 		[Fact]
+		public void GradientPanelFillsItsBackground()
+		{
+			using (var panel = new GradientPanel { Dock = DockStyle.Top, Size = new Size(100, 40) })
+			using (var bitmap = new Bitmap(100, 40))
+			using (Graphics g = Graphics.FromImage(bitmap))
+			{
+				typeof(GradientPanel).GetMethod("OnPaint", BindingFlags.NonPublic | BindingFlags.Instance)
+					.Invoke(panel, new object[] { new PaintEventArgs(g, panel.ClientRectangle) });
+				Assert.Equal(255, bitmap.GetPixel(50, 20).A);
+				Assert.NotEqual(bitmap.GetPixel(50, 2), bitmap.GetPixel(50, 37));
+			}
+		}
+
+		[Fact]
 		public void ToolTipSurvivesItsOwnerBeingCleared()
 		{
 			Type tip = typeof(MsgBox).Assembly.GetType("beltatra.Common.UI.WinToolTip");
