@@ -57,7 +57,7 @@ namespace beltatra.Common.UI
     {
       try
       {
-        string[] recvs = addresses.Split(";, ".ToCharArray());
+        string[] recvs = addresses.Split(";, ".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
         string msg = subj + "\r\n" + text;
         int iResult;
         foreach (string s in recvs)
