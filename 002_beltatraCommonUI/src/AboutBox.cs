@@ -164,8 +164,8 @@ namespace beltatra.Common.UI
 
     public static void Execute()
     {
-      AboutBox abBox = new AboutBox();
-      abBox.ShowDialog();
+      using (AboutBox abBox = new AboutBox())
+        abBox.ShowDialog();
     }
 
     #region Event Handlers
@@ -187,9 +187,11 @@ namespace beltatra.Common.UI
 
       if (sd.ShowDialog(this) != DialogResult.OK)
       {
+        sd.Dispose();
         return;
       }
       string sPath = sd.FileName;
+      sd.Dispose();
 
       // The overwrite question is asked only on Mono. On Windows, SaveFileDialog prompts by
       // default.
