@@ -108,7 +108,9 @@ namespace beltatra.Common.UI
             maxStr = maxStr.Insert((maxStr.Length > 0) ? maxStr.Length - 1 : 0, "!");
             try
             {
-                SizeF maxStrWidth = Viewer.listView.CreateGraphics().MeasureString(maxStr, Viewer.listView.Font);
+                SizeF maxStrWidth;
+                using (Graphics g = Viewer.listView.CreateGraphics())
+                    maxStrWidth = g.MeasureString(maxStr, Viewer.listView.Font);
                 // 100 pixels of padding are added to the measured width; -1 on failure is the
                 // ListView value that sizes the column to its longest item.
                 return (Convert.ToInt32(maxStrWidth.Width) + 100);
