@@ -41,7 +41,7 @@ namespace beltatra.Common.UI.ExtendedControls {
         [System.ComponentModel.Category("Appearance")]
         public Int32 ShadowSize {
             get { return nShadowSize; }
-            set { nShadowSize = value; Invalidate(); }
+            set { nShadowSize = value; if (IsHandleCreated) MeasureText(); Invalidate(); }
         }
 
         /// <summary>
@@ -60,7 +60,7 @@ namespace beltatra.Common.UI.ExtendedControls {
         [System.ComponentModel.Category("Appearance")]
         public bool WrapText {
             get { return bWrapText; }
-            set { bWrapText = value; Invalidate(); }
+            set { bWrapText = value; if (IsHandleCreated) MeasureText(); Invalidate(); }
         }
 
 
@@ -127,7 +127,7 @@ namespace beltatra.Common.UI.ExtendedControls {
                 ClientRectangle.Height - nShadowSize);
             // Clipping to the inner area keeps text that is larger than the panel, or dragged,
             // from painting over the frame and shadow.
-            gr.Clip = new Region(rectClient);
+            gr.SetClip(rectClient);
             return rectClient;
         }
 
@@ -151,6 +151,7 @@ namespace beltatra.Common.UI.ExtendedControls {
             sf.FormatFlags = bWrapText ? StringFormatFlags.FitBlackBox : StringFormatFlags.NoWrap;
             // A width of zero means no width limit for measuring.
             szText = gr.MeasureString(Text, Font, 0, sf);
+            gr.Dispose();
             // Adds ten percent as a margin; text measured at 200 by 20 becomes 220 by 22.
             szText.Width += szText.Width / 10f;
             szText.Height += szText.Height / 10f;
@@ -170,9 +171,22 @@ namespace beltatra.Common.UI.ExtendedControls {
             if (szExtra.Height > 0) {
                 szExtra.Height = 0;
             }
+            // A text dragged earlier keeps its origin only as far as the new limits allow.
+            pntOrigin.X = Math.Max(pntOrigin.X, szExtra.Width);
+            pntOrigin.Y = Math.Max(pntOrigin.Y, szExtra.Height);
             // The hand cursor shows the text is larger than the panel and can be dragged.
             Cursor = (szExtra.Width < 0) || (szExtra.Height < 0) ?
                 Cursors.Hand : Cursors.Default;
+        }
+
+        /// <summary>
+        /// (internal)
+        /// </summary>
+        /// <param name="e"></param>
+        protected override void OnResize(EventArgs e) {
+            // The drag limits follow the panel size once the text has been measured.
+            if (IsHandleCreated) MeasureText();
+            base.OnResize(e);
         }
 
         /// <summary>
