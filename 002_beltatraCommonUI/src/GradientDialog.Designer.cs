@@ -116,7 +116,7 @@ namespace beltatra.Common.UI
 			this.panelBottom.Location = new System.Drawing.Point( 0, ClientRectangle.Width - 40 );
 			this.panelBottom.Size = new System.Drawing.Size( ClientRectangle.Width, 40 );
 			this.panelBottom.Dock = DockStyle.Bottom;
-			this.panelTop.TabIndex = 100;
+			this.panelBottom.TabIndex = 100;
 			Controls.Add( this.panelTop );
 			Controls.Add( this.panelBottom );
 			this.ResumeLayout();
