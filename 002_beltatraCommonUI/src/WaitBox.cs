@@ -85,6 +85,7 @@ namespace beltatra.Common.UI {
     }
     protected override void OnLocationChanged(EventArgs e) {
       Loc = this.Location;
+      base.OnLocationChanged(e);
     }
     protected override void Dispose( bool disposing ) {
 			if( disposing ) {
