@@ -1,10 +1,12 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using beltatra.Cfg.Helpers;
 using beltatra.Common.UI;
+using beltatra.Common.UI.ExtendedControls;
 using beltatra.Common.UI.StgCtrl;
 using beltatra.Stg;
 using beltatra.Stg.File;
@@ -114,6 +116,46 @@ namespace beltatra.Tests
 			timer.Stop();
 			Assert.Equal(1, boxes);
 			BeltatraStg.Done(null);
+		}
+
+		[Fact]
+		public void YesNoCancelBoxFocusesTheChosenDefaultButton()
+		{
+			var timer = new Timer { Interval = 200 };
+			timer.Tick += (s, e) => Application.OpenForms.OfType<MsgBox>().ToList().ForEach(f => ((Button)f.ActiveControl).PerformClick());
+			timer.Start();
+			var answers = new[] { MessageBoxDefaultButton.Button1, MessageBoxDefaultButton.Button2, MessageBoxDefaultButton.Button3 }
+				.Select(b => MsgBox.Show("text", "caption", MessageBoxButtons.YesNoCancel, MessageBoxIcon.None, b)).ToArray();
+			timer.Stop();
+			Assert.Equal(new[] { DialogResult.Yes, DialogResult.No, DialogResult.Cancel }, answers);
+		}
+
+		[Fact]
+		public void GradientPanelFillsItsBackground()
+		{
+			using (var panel = new GradientPanel { Dock = DockStyle.Top, Size = new Size(100, 40) })
+			using (var bitmap = new Bitmap(100, 40))
+			using (Graphics g = Graphics.FromImage(bitmap))
+			{
+				typeof(GradientPanel).GetMethod("OnPaint", BindingFlags.NonPublic | BindingFlags.Instance)
+					.Invoke(panel, new object[] { new PaintEventArgs(g, panel.ClientRectangle) });
+				Assert.Equal(255, bitmap.GetPixel(50, 20).A);
+				Assert.NotEqual(bitmap.GetPixel(50, 2), bitmap.GetPixel(50, 37));
+			}
+		}
+
+		[Fact]
+		public void ToolTipSurvivesItsOwnerBeingCleared()
+		{
+			Type tip = typeof(MsgBox).Assembly.GetType("beltatra.Common.UI.WinToolTip");
+			using (var owner = new Form())
+			{
+				tip.GetMethod("SetOwner").Invoke(null, new object[] { owner });
+				// Xvfb has no window manager to activate the owner, so its Activated is raised here.
+				typeof(Form).GetMethod("OnActivated", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(owner, new object[] { EventArgs.Empty });
+				tip.GetMethod("SetOwner").Invoke(null, new object[] { null });
+				tip.GetMethod("HideTip").Invoke(null, new object[0]);
+			}
 		}
 	}
 }
