@@ -110,9 +110,9 @@ namespace beltatra.Oper
             StoreOptions();
 
             // FocusedItem is read here, not the selection. Activated focuses the restored row, so
-            // OK without any click still has a row.
+            // OK without any click still has a row; an empty list has none and gives 0.
             if(DialogResult == DialogResult.OK)
-                EsidType = GetEDType(lvEsidList.FocusedItem.Text);
+                EsidType = GetEDType(lvEsidList.FocusedItem?.Text);
             else
             {
                 EsidType = 0;

@@ -14,6 +14,7 @@ using beltatra.Common.Tools.XmlValidation;
 using beltatra.Oper;
 using beltatra.Stg;
 using beltatra.Stg.File;
+using beltatra.Usr;
 using cos.Ufebs;
 using cos.Ufebs.Serialization;
 using obveza.Sign;
@@ -99,6 +100,23 @@ namespace beltatra.Tests
 				Assert.Equal("1", ed.ISOContainerQuantity);
 				Assert.Equal(new[] { "0001000001", "pacs.008", "PGEvPg==" },
 					ed.ISOContainer.Select(c => new[] { c.TerminalSessionNum, c.FormatType, c.ISODocument }).Single());
+			}
+		}
+
+		/// <summary>Return in a choice that lists no type (Send mode, none enabled) closes it with no type.</summary>
+		[Fact]
+		public void ChoiceWithNoTypeEnabledGivesNoType()
+		{
+			File.WriteAllText(Path.Combine(Directories.Common.Cfg, "beltatra.cfg"), "[Mode]\nBeltatraWorkMode = Send\n[Input]\n"
+				+ string.Concat(BeltatraInput.liOutEDcos.Select(t => $"IsEd{t.typeNo.Substring(1)}Enabled = False\n")));
+			beltatraCfg.Init();
+			typeof(BeltatraUsr).GetField("_currentUserInfo", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new UserInfo());
+			using (var choice = new EsidChoiceForm())
+			{
+				Assert.Empty(choice.lvEsidList.Items);
+				choice.DialogResult = DialogResult.OK;
+				Call(choice, "EsidChoiceForm_Closed", choice, EventArgs.Empty);
+				Assert.Equal(0, (int)choice.EsidType);
 			}
 		}
 
