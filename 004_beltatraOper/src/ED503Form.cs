@@ -118,6 +118,7 @@ namespace beltatra.Oper
         protected override void GetFields()
         {
             var doc = (ED503) ed;
+            doc.EDAuthor = UIS.Text;
             doc.ActualReceiver = ActualReceiver.Text;
             doc.SenderSWIFTBIC = cbSWIFTBICSnd.Text;
             doc.ReceiverSWIFTBIC = cbSWIFTBICRcv.Text;

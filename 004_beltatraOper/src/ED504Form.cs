@@ -33,6 +33,7 @@ namespace beltatra.Oper
 		protected override void GetFields()
 		{
 			var doc = (ED504)ed;
+			doc.EDAuthor = UIS.Text;
 			doc.ActualReceiver = ActualReceiver.Text;
 			doc.TSLCContainer.Clear();
 			doc.TSLCContainer.AddRange(Messages.Select(m => new TslcContainer { TerminalSessionNum = m[0], FormatType = m[1], TSLCDocument = m[2] }));

@@ -33,6 +33,7 @@ namespace beltatra.Oper
 		protected override void GetFields()
 		{
 			var doc = (ED506)ed;
+			doc.EDAuthor = UIS.Text;
 			doc.ActualReceiver = ActualReceiver.Text;
 			doc.SenderSWIFTBIC = Bic(cbSWIFTBICSnd);
 			doc.ReceiverSWIFTBIC = Bic(cbSWIFTBICRcv);

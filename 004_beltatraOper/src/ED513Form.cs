@@ -87,6 +87,7 @@ namespace beltatra.Oper
 		protected override void GetFields()
         {
             ED513 esid = (ED513)ed;
+            esid.EDAuthor = UIS.Text;
             esid.ActualReceiver = ActualReceiver.Text;
             // An empty picker is stored as null, not as an empty string.
             if (cbSWIFTBICSnd.Text == String.Empty)

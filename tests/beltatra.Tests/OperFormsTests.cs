@@ -29,7 +29,7 @@ namespace beltatra.Tests
 				Assert.True((bool)Call(form, "CheckInput"));
 				Call(form, "GetFields");
 				var ed = (ED504)form.Document;
-				Assert.Equal(new[] { "2222222222", "1", "0001000001", "tslc.001", "PGEvPg==" }, new[] { ed.ActualReceiver, ed.TSLCContainerQuantity,
+				Assert.Equal(new[] { "1111111111", "2222222222", "1", "0001000001", "tslc.001", "PGEvPg==" }, new[] { ed.EDAuthor, ed.ActualReceiver, ed.TSLCContainerQuantity,
 					ed.TSLCContainer[0].TerminalSessionNum, ed.TSLCContainer[0].FormatType, ed.TSLCContainer[0].TSLCDocument });
 			}
 		}
@@ -44,9 +44,9 @@ namespace beltatra.Tests
 				FillContainer(f509, "camt.053", "PGIvPg==");
 				var ed506 = (ED506)f506.Document;
 				var ed509 = (ED509)f509.Document;
-				Assert.Equal(new[] { "AAAABBCC", "DDDDEEFF", "2222222222", "1", "pacs.008", "PGEvPg==" }, new[] { ed506.SenderSWIFTBIC,
+				Assert.Equal(new[] { "1111111111", "AAAABBCC", "DDDDEEFF", "2222222222", "1", "pacs.008", "PGEvPg==" }, new[] { ed506.EDAuthor, ed506.SenderSWIFTBIC,
 					ed506.ReceiverSWIFTBIC, ed506.ActualReceiver, ed506.ISOContainerQuantity, ed506.ISOContainer[0].FormatType, ed506.ISOContainer[0].ISODocument });
-				Assert.Equal(new[] { "1", "camt.053", "PGIvPg==" }, new[] { ed509.ISOContainerQuantity, ed509.ISOContainer[0].FormatType, ed509.ISOContainer[0].ISODocument });
+				Assert.Equal(new[] { "1111111111", "1", "camt.053", "PGIvPg==" }, new[] { ed509.EDAuthor, ed509.ISOContainerQuantity, ed509.ISOContainer[0].FormatType, ed509.ISOContainer[0].ISODocument });
 			}
 		}
 
@@ -72,7 +72,7 @@ namespace beltatra.Tests
 					Call(form, "GetFields");
 					var ed = (ED514)form.Document;
 					var mx = ed.SwiftMxContainer.Single();
-					Assert.Equal(new[] { "1", "MX1", "pacs.008.001.08", "DDDDEEFF" }, new[] { ed.SWIFTContainerQuantity, mx.TerminalSessionNum, mx.FormatType, ed.ReceiverSWIFTBIC });
+					Assert.Equal(new[] { "1111111111", "1", "MX1", "pacs.008.001.08", "DDDDEEFF" }, new[] { ed.EDAuthor, ed.SWIFTContainerQuantity, mx.TerminalSessionNum, mx.FormatType, ed.ReceiverSWIFTBIC });
 					Assert.Equal(File.ReadAllBytes(file), Convert.FromBase64String(mx.SWIFTDocument));
 				}
 			}

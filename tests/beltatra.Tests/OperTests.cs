@@ -84,8 +84,8 @@ namespace beltatra.Tests
 				((CheckBox)Get(form, "cbIsNotice")).Checked = true;
 				FillContainer(form, "MT103", "{1:F01AAAABBCCAXXX0001000001}{2:I103DDDDEEFFXXXXN}{4:\r\n:20:REF\r\n-}");
 				var ed = (ED503)form.Document;
-				Assert.Equal(new[] { "AAAABBCC", "DDDDEEFF", "2222222222", "1", "1" },
-					new[] { ed.SenderSWIFTBIC, ed.ReceiverSWIFTBIC, ed.ActualReceiver, ed.SWIFTContainerQuantity, ed.IsNotice });
+				Assert.Equal(new[] { "1111111111", "AAAABBCC", "DDDDEEFF", "2222222222", "1", "1" },
+					new[] { ed.EDAuthor, ed.SenderSWIFTBIC, ed.ReceiverSWIFTBIC, ed.ActualReceiver, ed.SWIFTContainerQuantity, ed.IsNotice });
 				Assert.Equal("MT103", ed.SWIFTContainer.Single().FormatType);
 			}
 		}
@@ -97,7 +97,7 @@ namespace beltatra.Tests
 			{
 				FillContainer(form, "pacs.008", Convert.ToBase64String(new byte[] { 60, 97, 47, 62 }));
 				var ed = (ED513)form.Document;
-				Assert.Equal("1", ed.ISOContainerQuantity);
+				Assert.Equal(new[] { "1111111111", "1" }, new[] { ed.EDAuthor, ed.ISOContainerQuantity });
 				Assert.Equal(new[] { "0001000001", "pacs.008", "PGEvPg==" },
 					ed.ISOContainer.Select(c => new[] { c.TerminalSessionNum, c.FormatType, c.ISODocument }).Single());
 			}
