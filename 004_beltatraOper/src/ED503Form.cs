@@ -305,10 +305,10 @@ namespace beltatra.Oper
             var format = new StringFormat { Trimming = StringTrimming.EllipsisCharacter };
             var selected = (e.State & DrawItemState.Selected) == DrawItemState.Selected;
             e.Graphics.FillRectangle(selected ? SystemBrushes.Highlight : SystemBrushes.Window, e.Bounds);
-            // Text is drawn at ItemHeight * Index from the top, so it lines up only while the
-            // dropdown is not scrolled.
+            // Text is drawn inside the item's own bounds, so it lines up when the dropdown is
+            // scrolled and in the edit portion.
             e.Graphics.DrawString(item.SWIFTBIC + " " + item.Name, combo.Font, selected ? SystemBrushes.HighlightText : SystemBrushes.ControlText,
-                0, combo.ItemHeight * e.Index, format);
+                e.Bounds, format);
         }
 
         private void ED503Form_Load(object sender, EventArgs e)

@@ -260,7 +260,7 @@ namespace beltatra.Oper
             };
             bool selected = ((e.State & DrawItemState.Selected) == DrawItemState.Selected);
             e.Graphics.FillRectangle(selected ? SystemBrushes.Highlight : SystemBrushes.Window, e.Bounds);
-            e.Graphics.DrawString(swiftItem.SWIFTBIC + " " + swiftItem.Name, cb.Font, selected ? SystemBrushes.HighlightText : SystemBrushes.ControlText, 0, (cb.ItemHeight) * e.Index, sf);
+            e.Graphics.DrawString(swiftItem.SWIFTBIC + " " + swiftItem.Name, cb.Font, selected ? SystemBrushes.HighlightText : SystemBrushes.ControlText, e.Bounds, sf);
         }
 
         private void ED513Form_Load(object sender, EventArgs e)

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -101,6 +103,24 @@ namespace beltatra.Tests
 				Assert.Equal(new[] { "0001000001", "pacs.008", "PGEvPg==" },
 					ed.ISOContainer.Select(c => new[] { c.TerminalSessionNum, c.FormatType, c.ISODocument }).Single());
 			}
+		}
+
+		/// <summary>An item of a scrolled sender list, drawn at the top of the list, is painted where it is.</summary>
+		[Fact]
+		public void SenderBicItemIsDrawnInItsBounds()
+		{
+			foreach (BaseEsidForm form in new BaseEsidForm[] { new ED503Form(null), new ED513Form(null) })
+				using (form)
+				using (var bitmap = new Bitmap(300, 200))
+				using (var g = Graphics.FromImage(bitmap))
+				{
+					var combo = (ComboBox)Get(form, "cbSWIFTBICSnd");
+					combo.Items.Clear();
+					for (int i = 0; i < 6; i++)
+						combo.Items.Add(new KeyValuePair<string, ItemInfo574>("AAAABBCC" + i, new ItemInfo574 { SWIFTBIC = "AAAABBCC" + i, Name = "BANK" }));
+					Call(form, "cbSWIFTBICSnd_DrawItem", combo, new DrawItemEventArgs(g, combo.Font, new Rectangle(0, 0, 300, combo.ItemHeight), 5, DrawItemState.None));
+					Assert.Contains(Enumerable.Range(0, 300 * combo.ItemHeight), p => bitmap.GetPixel(p % 300, p / 300).GetBrightness() < 0.5f);
+				}
 		}
 
 		/// <summary>Return in a choice that lists no type (Send mode, none enabled) closes it with no type.</summary>
