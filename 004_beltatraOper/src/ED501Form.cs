@@ -173,7 +173,7 @@ namespace beltatra.Oper
 
         private void SelectFile(TextBox textBox, bool isDocument)
         {
-            OpenFileDialog ofd = LocalizedOpenFileDialog.Create();
+            using OpenFileDialog ofd = LocalizedOpenFileDialog.Create();
             ofd.FileName = textBox.Text;
             try
             {
@@ -250,12 +250,14 @@ namespace beltatra.Oper
             // A null document makes CheckInput report the document as required again.
             ed501.ProprietoryDocument = null;
             tbSelectFileDoc.Text = "";
+            labelDocumentSizeValue.Text = "";
         }
 
         private void bDelAtt_Click(object sender, EventArgs e)
         {
             ed501.ProprietoryAttachment = null;
             tbSelectFileAtt.Text = "";
+            labelAttachmentSizeValue.Text = "";
         }
         
         #endregion
