@@ -199,7 +199,7 @@ namespace beltatra.Oper
 		private void tsbSetClientServiceOffice_Click(object sender, EventArgs e)
 		{
 			var oldAuthor = Document.EDAuthor;
-			var f = new SetEDAuthor(Document.EDAuthor);
+			using var f = new SetEDAuthor(Document.EDAuthor);
 
 			if (f.ShowDialog() == DialogResult.OK)
 			{
