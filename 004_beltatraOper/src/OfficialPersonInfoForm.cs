@@ -29,18 +29,19 @@ namespace beltatra.Oper
         }
 
         /// <summary>
-        /// The position is checked before the name. Only the first empty field gets the error mark
-        /// and focus.
+        /// The position is checked before the name. Only the first empty or blank field gets the
+        /// error mark and focus; marks of an earlier try are cleared first.
         /// </summary>
         protected override bool CheckInput()
         {
-            if (string.IsNullOrEmpty(tbHoldPosition.Text))
+            error.Clear();
+            if (string.IsNullOrWhiteSpace(tbHoldPosition.Text))
             {
                 error.SetError(tbHoldPosition, Resources.personFieldDatarequired);
                 tbHoldPosition.Select();
                 return false;
             }
-            if (string.IsNullOrEmpty(tbName.Text))
+            if (string.IsNullOrWhiteSpace(tbName.Text))
             {
                 error.SetError(tbName, Resources.personFieldDatarequired);
                 tbName.Select();
