@@ -20,7 +20,7 @@ namespace beltatra.Cfg
             // already gathered.
             try
             {
-                DirectoryEntry machineDirEntry = new DirectoryEntry("WinNT://" + Environment.MachineName);
+                using DirectoryEntry machineDirEntry = new DirectoryEntry("WinNT://" + Environment.MachineName);
 
                 foreach (DirectoryEntry child in machineDirEntry.Children)
                 {
@@ -29,12 +29,13 @@ namespace beltatra.Cfg
                     {
                         users.Add(child.Name);
                     }
+                    child.Dispose();
                 }
                 // Machine name equal to the user domain name means a local logon, so the domain
                 // pass runs only when the names differ.
                 if (Environment.MachineName != Environment.UserDomainName)
                 {
-                    DirectoryEntry domainDirEntry = new DirectoryEntry("WinNT://" + Environment.UserDomainName);
+                    using DirectoryEntry domainDirEntry = new DirectoryEntry("WinNT://" + Environment.UserDomainName);
                     foreach (DirectoryEntry child in domainDirEntry.Children)
                     {
                         // Skips names already listed, ignoring case, so an account in both the
@@ -43,6 +44,7 @@ namespace beltatra.Cfg
                         {
                             users.Add(child.Name);
                         }
+                        child.Dispose();
                     }
                 }
             }
