@@ -113,7 +113,9 @@ namespace beltatra.Usr {
             ObvezaLog.Print(LogMsgTypes.Warning, Properties.Resource.beltatraUsrUserOptionsLoadWarning,
                string.Format(Properties.Resource.beltatraUsrUserOptionsReadError, usr.UserName, e.Message));
          }
-         catch (Exception) {
+         catch (Exception e) {
+            ObvezaLog.Print(LogMsgTypes.Warning, Properties.Resource.beltatraUsrUserOptionsLoadWarning,
+               string.Format(Properties.Resource.beltatraUsrUserOptionsReadError, usr.UserName, e.Message));
             usr.Options = new UserOptions();
          }
          return usr;
