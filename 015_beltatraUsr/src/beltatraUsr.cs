@@ -70,12 +70,14 @@ namespace beltatra.Usr
         // The record is read again from storage, so only the last access time and options change;
         // the role and other fields stay as stored, not as held in memory.
         var ui = SelectUser(UserName);
+        // Without a signed-in record, or once the record was deleted in the meantime, Done does
+        // nothing.
+        if (ui == null)
+          return;
         var attr = BeltatraStg.Storages.Users.CreateAttributes();
 
         // change user info
         ui.LastAccess = System.DateTime.Now;
-        // Without a signed-in record, Done does nothing; if the record was deleted in the
-        // meantime, SelectUser returns null and the next line throws.
         ui.Options = CurrentUserInfo.Options;
         ui.Save(ref attr, out byte[] data);
 
