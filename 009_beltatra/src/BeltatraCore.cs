@@ -1287,8 +1287,8 @@ namespace beltatra
 
             try
             {
-                // The drive of the start path must be a fixed local drive. If DriveInfo fails, the
-                // error is shown and the start is still treated as local.
+                // The drive of the start path must be a fixed local drive. If DriveInfo fails, as
+                // for a network share, the error is shown and the start is treated as remote.
                 DriveInfo driveInfo = new DriveInfo(Path.GetPathRoot(startPath));
 
                 result = driveInfo.DriveType == DriveType.Fixed;
@@ -1296,6 +1296,7 @@ namespace beltatra
             catch (Exception ex)
             {
                 MsgBox.Show(ex.Message);
+                result = false;
             }
 
             return result;
