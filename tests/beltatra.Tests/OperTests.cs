@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -14,6 +16,7 @@ using beltatra.Common.Tools.XmlValidation;
 using beltatra.Oper;
 using beltatra.Stg;
 using beltatra.Stg.File;
+using beltatra.Usr;
 using cos.Ufebs;
 using cos.Ufebs.Serialization;
 using obveza.Sign;
@@ -83,8 +86,8 @@ namespace beltatra.Tests
 				((CheckBox)Get(form, "cbIsNotice")).Checked = true;
 				FillContainer(form, "MT103", "{1:F01AAAABBCCAXXX0001000001}{2:I103DDDDEEFFXXXXN}{4:\r\n:20:REF\r\n-}");
 				var ed = (ED503)form.Document;
-				Assert.Equal(new[] { "AAAABBCC", "DDDDEEFF", "2222222222", "1", "1" },
-					new[] { ed.SenderSWIFTBIC, ed.ReceiverSWIFTBIC, ed.ActualReceiver, ed.SWIFTContainerQuantity, ed.IsNotice });
+				Assert.Equal(new[] { "1111111111", "AAAABBCC", "DDDDEEFF", "2222222222", "1", "1" },
+					new[] { ed.EDAuthor, ed.SenderSWIFTBIC, ed.ReceiverSWIFTBIC, ed.ActualReceiver, ed.SWIFTContainerQuantity, ed.IsNotice });
 				Assert.Equal("MT103", ed.SWIFTContainer.Single().FormatType);
 			}
 		}
@@ -96,9 +99,44 @@ namespace beltatra.Tests
 			{
 				FillContainer(form, "pacs.008", Convert.ToBase64String(new byte[] { 60, 97, 47, 62 }));
 				var ed = (ED513)form.Document;
-				Assert.Equal("1", ed.ISOContainerQuantity);
+				Assert.Equal(new[] { "1111111111", "1" }, new[] { ed.EDAuthor, ed.ISOContainerQuantity });
 				Assert.Equal(new[] { "0001000001", "pacs.008", "PGEvPg==" },
 					ed.ISOContainer.Select(c => new[] { c.TerminalSessionNum, c.FormatType, c.ISODocument }).Single());
+			}
+		}
+
+		/// <summary>An item of a scrolled sender list, drawn at the top of the list, is painted where it is.</summary>
+		[Fact]
+		public void SenderBicItemIsDrawnInItsBounds()
+		{
+			foreach (BaseEsidForm form in new BaseEsidForm[] { new ED503Form(null), new ED513Form(null) })
+				using (form)
+				using (var bitmap = new Bitmap(300, 200))
+				using (var g = Graphics.FromImage(bitmap))
+				{
+					var combo = (ComboBox)Get(form, "cbSWIFTBICSnd");
+					combo.Items.Clear();
+					for (int i = 0; i < 6; i++)
+						combo.Items.Add(new KeyValuePair<string, ItemInfo574>("AAAABBCC" + i, new ItemInfo574 { SWIFTBIC = "AAAABBCC" + i, Name = "BANK" }));
+					Call(form, "cbSWIFTBICSnd_DrawItem", combo, new DrawItemEventArgs(g, combo.Font, new Rectangle(0, 0, 300, combo.ItemHeight), 5, DrawItemState.None));
+					Assert.Contains(Enumerable.Range(0, 300 * combo.ItemHeight), p => bitmap.GetPixel(p % 300, p / 300).GetBrightness() < 0.5f);
+				}
+		}
+
+		/// <summary>Return in a choice that lists no type (Send mode, none enabled) closes it with no type.</summary>
+		[Fact]
+		public void ChoiceWithNoTypeEnabledGivesNoType()
+		{
+			File.WriteAllText(Path.Combine(Directories.Common.Cfg, "beltatra.cfg"), "[Mode]\nBeltatraWorkMode = Send\n[Input]\n"
+				+ string.Concat(BeltatraInput.liOutEDcos.Select(t => $"IsEd{t.typeNo.Substring(1)}Enabled = False\n")));
+			beltatraCfg.Init();
+			typeof(BeltatraUsr).GetField("_currentUserInfo", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new UserInfo());
+			using (var choice = new EsidChoiceForm())
+			{
+				Assert.Empty(choice.lvEsidList.Items);
+				choice.DialogResult = DialogResult.OK;
+				Call(choice, "EsidChoiceForm_Closed", choice, EventArgs.Empty);
+				Assert.Equal(0, (int)choice.EsidType);
 			}
 		}
 
